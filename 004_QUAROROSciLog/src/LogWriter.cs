@@ -354,9 +354,14 @@ namespace QUARORO.Sci.Log
                 catch {};
                 _eventLog = new EventLog(_logname, ".", _source);
 
-                // Change the maximum Event log size to 5MB
-                _eventLog.MaximumKilobytes = 5 * 1024;
-                _eventLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 0);
+                // Change the maximum Event log size to 5MB where the platform supports it (Mono
+                // does not, and the log is still written there).
+                try
+                {
+                    _eventLog.MaximumKilobytes = 5 * 1024;
+                    _eventLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 0);
+                }
+                catch (NotSupportedException) {}
             }
         }
 

@@ -3,6 +3,43 @@ using Exception = System.Exception;
 
 namespace QUARORO.Scanner
 {
+    /// <summary>
+    /// An SCI error as reported to the client: its number, level, code, description and action
+    /// become one ExceptionData of the response.
+    /// </summary>
+    public class SciException : Exception
+    {
+        public SciException(int number, string level, string code, string description, string action)
+            : base(description)
+        {
+            Number = number;
+            Level = level;
+            Code = code;
+            Description = description;
+            Action = action;
+        }
+
+        public int Number { get; private set; }
+        public string Level { get; private set; }
+        public string Code { get; private set; }
+        public string Description { get; private set; }
+        public string Action { get; private set; }
+    }
+
+    /// <summary>
+    /// A device fault with the action the user should take.
+    /// </summary>
+    public class ScannerException : Exception
+    {
+        public ScannerException(string message, string action)
+            : base(message)
+        {
+            Action = action;
+        }
+
+        public string Action { get; private set; }
+    }
+
     public sealed class SciExceptionCode2
     {
         /// <summary>

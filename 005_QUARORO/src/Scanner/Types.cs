@@ -45,19 +45,3 @@ namespace QUARORO.Scanner
 
 	#endregion
 }
-
-namespace QUARORO.Sci
-{
-    /// <summary>
-    /// Clean cycle types define the type of self-maintenance episodes
-    /// </summary>
-	public enum CleanCycleType
-	{ 
-		PaperPath = 1
-		, General = 2
-		, Msr = 3
-		, Printer = 4
-		, MainRoller = 5
-		, FeedRoller = 6
-	}
-}

@@ -1,6 +1,7 @@
 using System;
 using Log = QUARORO.Sci.Log;
 using QUARORO.Sci.Xml;
+using QUARORO.Scanner;
 using System.Collections.Generic;
 
 namespace QUARORO.Sci.Man
