@@ -7,7 +7,6 @@ namespace QUARORO.Tests
     /// <summary>
     /// CDralaBex with no service listening.
     /// </summary>
-    [Collection("Service")]
     public class ClientTests
     {
         [Fact]

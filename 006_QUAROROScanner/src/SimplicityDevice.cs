@@ -475,11 +475,11 @@ namespace QUARORO.Scanner
             {
                 switch (starttype)
                 {
-                    case Sci.StartType.ActiveClean:
+                    case Sci.StartType.CleanCycle:
                         BeginCleanCycle((string)details[0], (int)details[1]);
                         break;
-                    case Sci.StartType.ScanItem:
-                    case Sci.StartType.ScanDecisionItem:
+                    case Sci.StartType.ScanSingleItem:
+                    case Sci.StartType.ScanBatchItems:
                         K2CaptureType k2caputure = (K2CaptureType)Enum.Parse(typeof(K2CaptureType), _deviceConfiguration.K2Capture);
                         if (k2caputure != K2CaptureType.None)
                         {
@@ -491,13 +491,13 @@ namespace QUARORO.Scanner
                         PhysicalEndorsementDetail physicalendorsementdetail = ((details[0] != null) ? (PhysicalEndorsementDetail)details[0] : null);
                         BeginItemScan(false, false, physicalendorsementdetail, (int)details[1], (string)details[2]);
                         break;
-                    case Sci.StartType.ScanIdItem:
+                    case Sci.StartType.ScanIdCard:
                         BeginItemScan(true, false, null, (int)details[1], (string)details[2]);
                         break;
-                    case Sci.StartType.ScanIdItemDecision:
+                    case Sci.StartType.ScanDecisionItem:
                         BeginItemScan(false, true, (PhysicalEndorsementDetail)details[0], (int)details[1], (string)details[2]);
                         break;
-                    case Sci.StartType.SwipeCard:
+                    case Sci.StartType.SwipeMsrCard:
                         ResetMsr();
                         BeginMsrSwipe();
                         break;
@@ -507,7 +507,7 @@ namespace QUARORO.Scanner
                         else
                             BeginPrint((string)details[0]);
                         break;
-                    case Sci.StartType.SignalButton:
+                    case Sci.StartType.PressSignalButton:
                         BeginSignalButtonPress();
                         break;
                     default:
@@ -537,18 +537,18 @@ namespace QUARORO.Scanner
             {
                 switch (starttype)
                 {
-                    case Sci.StartType.ActiveClean:
+                    case Sci.StartType.CleanCycle:
                         if (waitinterval == _WaitDocDetect)
                             WaitForDocDetect();
                         else
                             WaitForItemComplete(waitinterval, resolution, dataids);
                         break;
-                    case Sci.StartType.ScanIdItem:
+                    case Sci.StartType.ScanIdCard:
                         WaitForItemComplete(waitinterval, resolution, dataids);
                         break;
-                    case Sci.StartType.ScanItem:
-                    case Sci.StartType.ScanIdItemDecision:
+                    case Sci.StartType.ScanSingleItem:
                     case Sci.StartType.ScanDecisionItem:
+                    case Sci.StartType.ScanBatchItems:
                         //Wait for Item action complete. 
                         if (waitinterval == _WaitDocDetect)
                             WaitForDocDetect();
@@ -564,13 +564,13 @@ namespace QUARORO.Scanner
                             }
                         }
                         break;
-                    case Sci.StartType.SwipeCard:
+                    case Sci.StartType.SwipeMsrCard:
                         WaitForMsrComplete(waitinterval);
                         break;
                     case Sci.StartType.Print:
                         WaitForPrintComplete(waitinterval);
                         break;
-                    case Sci.StartType.SignalButton:
+                    case Sci.StartType.PressSignalButton:
                         WaitForSignalButtonComplete(waitinterval);
                         break;
                     default:
@@ -596,7 +596,7 @@ namespace QUARORO.Scanner
             {
                 switch (starttype)
                 {
-                    case Sci.StartType.ScanIdItemDecision:
+                    case Sci.StartType.ScanDecisionItem:
                         CompleteDecisionItemScan((bool)details[0], (int)details[1], (byte)details[2],
                             (PhysicalEndorsementDetail)details[3], (FrankDetail)details[4]);
                         break;
@@ -623,18 +623,18 @@ namespace QUARORO.Scanner
             {
                 switch (starttype)
                 {
-                    case Sci.StartType.ActiveClean:
+                    case Sci.StartType.CleanCycle:
                         if ((string)details[0] == "PaperPath")
                             EndItemScan();
                         WriteCleanCycleDataToStorage((string)details[0], (bool)details[1], (bool)details[2], (bool)details[3]);
                         break;
-                    case Sci.StartType.ScanItem:
-                    case Sci.StartType.ScanIdItem:
-                    case Sci.StartType.ScanIdItemDecision:
+                    case Sci.StartType.ScanSingleItem:
+                    case Sci.StartType.ScanIdCard:
                     case Sci.StartType.ScanDecisionItem:
+                    case Sci.StartType.ScanBatchItems:
                         EndItemScan();
                         break;
-                    case Sci.StartType.SwipeCard:
+                    case Sci.StartType.SwipeMsrCard:
                         WaitForMsrComplete(0);
                         break;
                     default:
@@ -662,9 +662,9 @@ namespace QUARORO.Scanner
             {
                 switch (starttype)
                 {
-                    case Sci.StartType.ScanItem:
-                    case Sci.StartType.ScanIdItemDecision:
+                    case Sci.StartType.ScanSingleItem:
                     case Sci.StartType.ScanDecisionItem:
+                    case Sci.StartType.ScanBatchItems:
                 
                         //Recover Scan means fix it up based on _scannerScanState
                         RecoverScan();
@@ -675,17 +675,17 @@ namespace QUARORO.Scanner
                                 RecoverK2Capture(spectid);
                         }
                         break;
-                    case Sci.StartType.ScanIdItem:
-                    case Sci.StartType.ActiveClean:
+                    case Sci.StartType.ScanIdCard:
+                    case Sci.StartType.CleanCycle:
                         RecoverScan();
                         break;
-                    case Sci.StartType.SwipeCard:
+                    case Sci.StartType.SwipeMsrCard:
                         RecoverMsr();
                         break;
                     case Sci.StartType.Print:
                         RecoverPrint();
                         break;
-                    case Sci.StartType.SignalButton:
+                    case Sci.StartType.PressSignalButton:
                         RecoverSignalButton();
                         break;
                     default:
@@ -711,7 +711,7 @@ namespace QUARORO.Scanner
             {
                 switch (devicedatatype)
                 {
-                    case DeviceDataType.MICR:
+                    case DeviceDataType.Micr:
                         string format = string.Empty;
                         if (details != null)
                             format = (string)details[0];
@@ -721,14 +721,14 @@ namespace QUARORO.Scanner
                         MetaDataDetail metadatadetail = (MetaDataDetail)details[1];
                         string filename = (string)details[2];
                         return GetImageData((ImageDetail)devicedatadetail, surface, metadatadetail, filename);
-                    case DeviceDataType.OcrZone:
+                    case DeviceDataType.Ocr:
                         int index = (int)details[0];
                         return GetOcrZoneData((ZoneDetail)devicedatadetail, index);
-                    case DeviceDataType.Magstripe:
+                    case DeviceDataType.Msr:
                         return GetMsrData((MsrDetail)devicedatadetail);
-                    case DeviceDataType.FraudInfo:
+                    case DeviceDataType.K2iq:
                         return GetK2iqData((K2iqDetail)devicedatadetail);
-                    case DeviceDataType.DeviceInfo:
+                    case DeviceDataType.Scanner:
                         return GetScannerData();
                     default:
                         _loggerWorker.Trace(TRACENAME + devicedatatype.ToString() + " - Not Implemented");
@@ -1846,7 +1846,7 @@ namespace QUARORO.Scanner
         {
             byte[] config = new byte[3];
             config[0] = 0x2E;
-            config[1] = (byte)RdmposCfgType.DoubleFeedLevel;
+            config[1] = (byte)(((ushort)RdmposCfgType.DoubleFeedLevel & 0xFF00) >> 8);
             config[2] = level;
 
             byte[] reply = null;
@@ -3495,14 +3495,14 @@ namespace QUARORO.Scanner
                 if (_scannerCurrentEndorseText.Equals(_scannerConfigEndorseText))
                 {
                     scannerconfiguration = new byte[passlength];
-                    scannerconfiguration[8] = (byte)((_deviceConfiguration.EndorseEdge.Equals(EndorseEdgeType.Lead.ToString())) ? 0x01 : 0x02);
+                    scannerconfiguration[8] = (byte)((_deviceConfiguration.EndorseEdge.Equals(EndorsementEdgeType.Lead.ToString())) ? 0x01 : 0x02);
                     scannerconfiguration[9] = 0;
                     scannerconfiguration[10] = 0;
                     scannerconfiguration[11] = 0;
                 }
                 else
                 {
-                    if (!_scannerApi.GetEndorseBitmap(_scannerConfigEndorseText, _deviceConfiguration.EndorseType.Equals(EndorseType.Bold.ToString()), ref bitmap))
+                    if (!_scannerApi.GetEndorseBitmap(_scannerConfigEndorseText, _deviceConfiguration.EndorseType.Equals(EndorsementType.Bold.ToString()), ref bitmap))
                     {
                         throw new ScannerException("EndorseBitmap: '" + _scannerConfigEndorseText + "'", "Check input data");
                     }
@@ -3510,7 +3510,7 @@ namespace QUARORO.Scanner
                     UInt16 bitmaplength = (UInt16)bitmap.Length;
 
                     scannerconfiguration = new byte[passlength + bitmaplength];
-                    scannerconfiguration[8] = (byte)((_deviceConfiguration.EndorseEdge.Equals(EndorseEdgeType.Lead.ToString())) ? 0x01 : 0x02);
+                    scannerconfiguration[8] = (byte)((_deviceConfiguration.EndorseEdge.Equals(EndorsementEdgeType.Lead.ToString())) ? 0x01 : 0x02);
                     scannerconfiguration[9] = 0x01;
                     scannerconfiguration[10] = (byte)(bitmaplength & 0xFF);
                     scannerconfiguration[11] = (byte)((bitmaplength & 0xFF00) >> 8);
@@ -3799,7 +3799,7 @@ namespace QUARORO.Scanner
                 else
                 {
                     _scannerCurrentEndorseText = endorsement;
-                    if (!_scannerApi.GetEndorseBitmap(endorsement, _deviceConfiguration.EndorseType.Equals(EndorseType.Bold.ToString()), ref bitmap))
+                    if (!_scannerApi.GetEndorseBitmap(endorsement, _deviceConfiguration.EndorseType.Equals(EndorsementType.Bold.ToString()), ref bitmap))
                     {
                         throw new ScannerException("EndorseBitmap: '" + endorsement + "'", "Check input data");
                     }
@@ -4117,13 +4117,13 @@ namespace QUARORO.Scanner
             imagedataparams.Color = (uint)lm_imagecolortype;
             imagedataparams.IsCompressed = imagedetail.Compressed;
             imagedataparams.Firmware = SolveVik.GetVersionByName("Rcp", _scannerDetail.Versions);
-            imagedataparams.IsIntel = (imagedetail.Endian.Equals(TiffEndianType.Little.ToString()));
+            imagedataparams.IsIntel = (imagedetail.Endian.Equals(CfgTiffEndianType.Little.ToString()));
             imagedataparams.IsIqa = imagedetail.IqaEnabled;
             imagedataparams.Resolution = (uint)imagedetail.Resolution;
             imagedataparams.ThresholdId = _noisecleanerid;
 
             imagedataparams.JpegConstraints = new JpegConstraints();
-            JpegDetail lm_jpegdetail = (surface.Equals(Sci.ImageSurfaceType.Front.ToString())) ?
+            JpegDetail lm_jpegdetail = (surface.Equals(ImageSurfaceType.Front.ToString())) ?
                 imagedetail.JpegConstraintsFront : imagedetail.JpegConstraintsBack;
             if (lm_jpegdetail != null)
             {
@@ -4219,7 +4219,7 @@ namespace QUARORO.Scanner
                     }
 
                     if ((_deviceCaps[DevCapType.Model].Detail.Equals("QCX") && imagedetail.Resolution > 300)
-                                  || (surface.Equals(Sci.ImageSurfaceType.Reference.ToString())))
+                                  || (surface.Equals(ImageSurfaceType.Reference.ToString())))
                      
                     {
                         image.Filename = "DralaBex_" + surface + "Image";
@@ -4905,7 +4905,7 @@ namespace QUARORO.Scanner
 
             if (reply != null)
             {
-                _scannerButtonState = (ButtonState)reply[0];
+                _scannerButtonState = (ButtonState)(reply[0] >> 4);
                 _detectedSignalButton = (reply[0] == 0x20);
             }
         }

@@ -48,6 +48,7 @@ namespace QUARORO.Scanner
 		, WhiteReference = 3
 		, Stationary = 4
 		, K2ReferenceItem = 5
+		, PointUpdate = 6
 	}
 
 	public enum ImageColorType { Raw = 0, Bilevel = 1, Gray = 2, Rgb = 3 }

@@ -8,7 +8,10 @@ namespace QUARORO.Scanner
 		OcrANumeric = 0,
 		OcrAAlphaNumeric = 1,
 		OcrBAlphaNumeric = 2,
-		HighspeedBatch = 3
+		HighspeedBatch = 3,
+		BatchFeedRate30 = 4,
+		BatchFeedRate60 = 5,
+		BatchFeedRate90 = 6
 	}
 
     /// <summary>

@@ -1092,7 +1092,7 @@ namespace QUARORO.Sci.Man
                         responsedata.Item = GatherItemData(ref exceptions);
                         responsedata.Scanner = GatherScannerData(ref exceptions);
                     }
-                    else if ((cleancycletype == CleanCycleType.FeedRoller) || (cleancycletype == CleanCycleType.FeedRoller))
+                    else if ((cleancycletype == CleanCycleType.MainRoller) || (cleancycletype == CleanCycleType.FeedRoller))
                     {
                         // Timed Cleanings
                         scanobjects[1] = 5000;
@@ -1441,7 +1441,7 @@ namespace QUARORO.Sci.Man
             {
                 switch (_operationStart.Details.StartType)
                 {
-                    case "RunCleanCycle":
+                    case "CleanCycle":
                         ScannerOperationRecover(StartType.CleanCycle);
                         break;
                     case "ScanSingleItem":
@@ -1567,6 +1567,10 @@ namespace QUARORO.Sci.Man
                 }
 
                 _scannerDetail = _scannerDevice.ScannerDetail;
+            }
+            catch (QUARORO.Scanner.SciException e)
+            {
+                exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(e.Number, e.Level, e.Code, e.Description, e.Action));
             }
             catch (QUARORO.Scanner.ScannerException e)
             {

@@ -1,0 +1,70 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using QUARORO.Sci;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace QUARORO.Tests
+{
+    /// <summary>
+    /// Runs the scanner service as the README starts it (mono-service NorriTra.exe, with the
+    /// device stand-ins beside it) for the tests of one collection, and stops it after them.
+    /// </summary>
+    public sealed class ServiceFixture : IDisposable
+    {
+        readonly Process _service;
+
+        public ServiceFixture()
+        {
+            var lockFile = Path.Combine(Path.GetTempPath(), "NorriTra-" + Guid.NewGuid().ToString("N") + ".lock");
+            _service = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:" + lockFile + " NorriTra.exe")
+            {
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                UseShellExecute = false
+            });
+            WaitForClaim(ScannerType.CalnoDor);
+        }
+
+        /// <summary>
+        /// Waits until the service answers and the device has connected.
+        /// </summary>
+        public void WaitForClaim(ScannerType scannerType)
+        {
+            var sci = new CDralaBex();
+            var deadline = DateTime.Now.AddSeconds(90);
+            string response;
+            while ((response = sci.ClaimScanner("fixture", scannerType)) != "Success")
+            {
+                if (DateTime.Now > deadline) throw new TimeoutException("Service answers: " + response);
+                Thread.Sleep(500);
+            }
+            sci.ReleaseScanner("fixture");
+        }
+
+        /// <summary>
+        /// Sends a signal to the service: USR1 pauses, USR2 continues, TERM stops.
+        /// </summary>
+        public void Signal(string signal)
+        {
+            Process.Start("kill", "-" + signal + " " + _service.Id).WaitForExit();
+        }
+
+        public bool WaitForExit()
+        {
+            return _service.WaitForExit(60000);
+        }
+
+        public void Dispose()
+        {
+            if (_service.HasExited) return;
+            Signal("TERM");
+            if (!WaitForExit()) _service.Kill();
+        }
+    }
+
+    [CollectionDefinition("Service")]
+    public class ServiceCollection : ICollectionFixture<ServiceFixture> { }
+}

@@ -1,0 +1,39 @@
+using System.Threading;
+using QUARORO.Sci;
+using Xunit;
+
+namespace QUARORO.Tests
+{
+    /// <summary>
+    /// The service's pause, continue and stop (Suspend, Resume, Shutdown on its devices).
+    /// </summary>
+    public class ServiceLifecycleTests : IClassFixture<ServiceFixture>
+    {
+        readonly ServiceFixture _service;
+
+        public ServiceLifecycleTests(ServiceFixture service)
+        {
+            _service = service;
+        }
+
+        [Fact]
+        public void PausedServiceHoldsOperationsUntilContinuedAndStops()
+        {
+            using (var session = new Session(ScannerType.CalnoDor))
+            {
+                _service.Signal("USR1");
+                Thread.Sleep(1000);
+                Assert.Equal("Success", session.Start(StartType.SwipeMsrCard));
+                Thread.Sleep(2000);
+                Assert.DoesNotContain("SwipeMsrCard", session.Sci.GetResponseXml(session.User, false) + session.Sci.GetResponseXml(session.User, false));
+
+                _service.Signal("USR2");
+                Assert.Equal("SwipeMsrCard", session.Next().StartType);
+            }
+
+            _service.Signal("TERM");
+            Assert.True(_service.WaitForExit());
+            Assert.Equal("No Service", new CDralaBex().ClaimScanner("teller", ScannerType.CalnoDor));
+        }
+    }
+}
