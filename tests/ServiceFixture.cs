@@ -26,6 +26,7 @@ namespace QUARORO.Tests
                 UseShellExecute = false
             });
             WaitForClaim(ScannerType.CalnoDor);
+            WaitForClaim(ScannerType.SolteTec);
         }
 
         /// <summary>

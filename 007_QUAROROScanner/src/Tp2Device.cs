@@ -222,11 +222,11 @@ namespace QUARORO.Scanner
             {
                 switch (starttype)
                 {
-                    case StartType.Cleaning:
+                    case StartType.CleanCycle:
                         BeginCleanCycle((string)details[0]);
                         break;
                     case StartType.ScanSingleItem:
-                    case StartType.ScanUntilEnd:
+                    case StartType.ScanIdCard:
                         BeginItemScan();
                         break;
                     case StartType.ScanDecisionItem:
@@ -235,7 +235,7 @@ namespace QUARORO.Scanner
                     case StartType.ScanBatchItems:
                         BeginItemScan();
                         break;
-                    case StartType.MsrSwipe:
+                    case StartType.SwipeMsrCard:
                         BeginMsrSwipe();
                         break;
                     default:
@@ -274,8 +274,8 @@ namespace QUARORO.Scanner
                         break;
                     case StartType.ScanSingleItem:
                     case StartType.ScanDecisionItem:
-                    case StartType.ScanUntilEnd:
-                    case StartType.Cleaning:
+                    case StartType.ScanIdCard:
+                    case StartType.CleanCycle:
                         if (interval == _WaitDocDetect)
                         {
                             WaitForDocDetect();
@@ -285,7 +285,7 @@ namespace QUARORO.Scanner
                             WaitForItemComplete(interval);
                         }
                         break;
-                    case StartType.MsrSwipe:
+                    case StartType.SwipeMsrCard:
                         WaitForMsrComplete(interval);
                         break;
                     default:
@@ -341,7 +341,7 @@ namespace QUARORO.Scanner
             {
                 switch (starttype)
                 {
-                    case StartType.Cleaning:
+                    case StartType.CleanCycle:
                         string type = (string)details[0];
                         if (type == "PaperPath")
                         {
@@ -350,7 +350,7 @@ namespace QUARORO.Scanner
                         WriteCleanCycleDataToStorage( type, (bool)details[1], (bool)details[2], (bool)details[3]);
                         break;
                     case StartType.ScanSingleItem:
-                    case StartType.ScanUntilEnd:
+                    case StartType.ScanIdCard:
                         EndItemScan();
                         break;
                     case StartType.ScanDecisionItem:
@@ -359,7 +359,7 @@ namespace QUARORO.Scanner
                     case StartType.ScanBatchItems:
                         EndItemScan();
                         break;
-                    case StartType.MsrSwipe:
+                    case StartType.SwipeMsrCard:
                         EndMsrSwipe();
                         break;
                     default:
@@ -385,16 +385,16 @@ namespace QUARORO.Scanner
             {
                 switch (starttype)
                 {
-                    case StartType.Cleaning:
+                    case StartType.CleanCycle:
                     case StartType.ScanSingleItem:
-                    case StartType.ScanUntilEnd:
+                    case StartType.ScanIdCard:
                     case StartType.ScanDecisionItem:
                         RecoverScan();
                         break;
                     case StartType.ScanBatchItems:
                         RecoverScan();
                         break;
-                    case StartType.MsrSwipe:
+                    case StartType.SwipeMsrCard:
                         RecoverMsr();
                         break;
                     default:
@@ -1165,7 +1165,7 @@ namespace QUARORO.Scanner
                     if (_deviceConfiguration.MicrFont != startoperationdetail.Micr.Font)
                     {
                         // Any font other than exactly "E13b" selects CMC-7.
-                        CfgMicrFontType font = (startoperationdetail.Micr.Font.Equals("E13b")) ? CfgMicrFontType.MicrFont_e13b : CfgMicrFontType.MicrFont_cmc7;
+                        CfgMicrFontType font = (startoperationdetail.Micr.Font.Equals("E13b")) ? CfgMicrFontType.E13b : CfgMicrFontType.Cmc7;
                         if (SetMicrFont(font))
                         {
                             _deviceConfiguration.MicrFont           = startoperationdetail.Micr.Font;
@@ -1185,7 +1185,7 @@ namespace QUARORO.Scanner
                     if (_deviceConfiguration.ImageEndian != startoperationdetail.Image.Endian)
                     {
                         // Any endian other than exactly "Little" selects big-endian.
-                        CfgTiffEndianType endian    = (startoperationdetail.Image.Endian.Equals("Little")) ? CfgTiffEndianType.TiffEndian_Little : CfgTiffEndianType.TiffEndian_Big;
+                        CfgTiffEndianType endian    = (startoperationdetail.Image.Endian.Equals("Little")) ? CfgTiffEndianType.Little : CfgTiffEndianType.Big;
                         if (SetTiffEndian(endian))
                         {
                             _deviceConfiguration.ImageEndian    = startoperationdetail.Image.Endian;

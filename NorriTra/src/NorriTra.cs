@@ -34,7 +34,9 @@ namespace QUARORO.Service
             ChannelServices.RegisterChannel(new TcpChannel(TcpPortNumber), false);
             var calnoDor = new CalnoDor();
             RemotingServices.Marshal(calnoDor, ScannerType.CalnoDor.ToString());
-            _scanners = new INorriTra[] { calnoDor };
+            var solteTec = new SolteTec();
+            RemotingServices.Marshal(solteTec, ScannerType.SolteTec.ToString());
+            _scanners = new INorriTra[] { calnoDor, solteTec };
             foreach (var scanner in _scanners) scanner.Startup(ProxyId);
         }
 
