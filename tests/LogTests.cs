@@ -5,11 +5,18 @@ using Xunit;
 namespace QUARORO.Tests
 {
     /// <summary>
-    /// The event log as the devices write it (needs MONO_EVENTLOG_TYPE=local:&lt;dir&gt;, set by .ci/run).
+    /// The event log as the devices write it, kept by Mono as files in a folder of each test's
+    /// own, so the service's entries are not read back.
     /// </summary>
     public class LogTests
     {
         const string LogName = "QuaroroCorp";
+
+        public LogTests()
+        {
+            var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "eventlog-" + Mark());
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + folder);
+        }
 
         static string Mark()
         {
@@ -65,7 +72,7 @@ namespace QUARORO.Tests
             var mark = Mark();
             new LogWriter(true, "CalnoDor", LogName, "123SimUsbScanner").LogError("not written " + mark);
             Assert.Equal("", new LogReader(LogName, "123SimUsbScanner").ReadEvents(DateTime.MinValue, DateTime.MaxValue, true, true, true, ""));
-            Assert.DoesNotContain(mark, new LogReader(LogName, "736SimUsbScanner").ReadEvents(DateTime.MinValue, DateTime.MaxValue, true, true, true, ""));
+            Assert.False(System.Diagnostics.EventLog.Exists(LogName));
         }
     }
 }
