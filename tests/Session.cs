@@ -25,6 +25,12 @@ namespace QUARORO.Tests
         public string OperationXml(Action<StartOperationDetail> change)
         {
             var detail = (StartOperationDetail)SolveVik.DeserializeObject(Sci.GetOperationXml(User), typeof(StartOperationDetail));
+            // The baseline follows the device's last setup (SciUtility's cleaning turns images and
+            // MICR off), so the scans ask for both.
+            detail.Image.Enabled = true;
+            detail.Image.Surfaces = "Both";
+            detail.Micr.Enabled = true;
+            detail.Micr.Font = "E13b";
             if (change != null) change(detail);
             return SolveVik.SerializeObject(detail);
         }

@@ -85,10 +85,11 @@ namespace QUARORO.Sci
         {
             // A user id of the form "name@host" chooses the device host: the host is everything
             // after the first "@". For example, "teller@scanner01" gives "scanner01". Without an
-            // "@" a fixed default host is used. The device still receives the whole id, including
-            // the host part.
+            // "@" the default host is used: the setting QUARORO_NETWORK_SCANNER (an environment
+            // variable, host or host:port) where it is set, else a fixed address. The device still
+            // receives the whole id, including the host part.
             var index = userid.IndexOf("@");
-            var ip = "192.168.253.1";
+            var ip = Environment.GetEnvironmentVariable("QUARORO_NETWORK_SCANNER") ?? "192.168.253.1";
             if (index > -1)
             {
                 ip = userid.Substring(index + 1);

@@ -38,7 +38,7 @@ namespace Sci.Utility
         /// When set, each completion starts the same cycle again until the operator ends the step.
         /// </summary>
         private bool _runMulti = false;
-        private CleanCycleType _cleanCycleType = CleanCycleType.Track;
+        private CleanCycleType _cleanCycleType = CleanCycleType.PaperPath;
 
         public MainForm()
         {
@@ -70,6 +70,9 @@ namespace Sci.Utility
             // Places the link directly under the description box, whatever its designer position.
             linkLabel1.Left = textBoxStepDescription.Left;
             linkLabel1.Top = textBoxStepDescription.Top + textBoxStepDescription.Height;
+            // Raised over the white frame behind them (textBoxStepDescriptionW) once their windows
+            // exist; under Mono they are drawn behind it otherwise.
+            Shown += (s, e) => { textBoxStepDescription.BringToFront(); linkLabel1.BringToFront(); };
 
             // Kept so the page can be removed from tabUtil by reference.
             _cleanTab = tabPageCleaning;
@@ -99,7 +102,7 @@ namespace Sci.Utility
             try
             {
                 // initialize scanner
-                bool success = InitializeScanner(ScannerType.Scanner);
+                bool success = InitializeScanner(ScannerType.AnyScanner);
 
                 if (!success)
                 {
@@ -111,6 +114,7 @@ namespace Sci.Utility
                     {
                         // cancel unit test
                         Close();
+                        return;
                     }
                     // On Retry, re-enabling the timer tries the claim again on the next tick.
                     timerStart.Enabled = true;
@@ -323,27 +327,27 @@ namespace Sci.Utility
         {
             switch (cleancycletype)
             {
-                case CleanCycleType.Track: return _scannerDetail.CleanPaperPath;
-                case CleanCycleType.Scanner: return _scannerDetail.CleanGeneral;
-                case CleanCycleType.CardCoder: return _scannerDetail.CleanMsr;
+                case CleanCycleType.PaperPath: return _scannerDetail.CleanPaperPath;
+                case CleanCycleType.General: return _scannerDetail.CleanGeneral;
+                case CleanCycleType.Msr: return _scannerDetail.CleanMsr;
                 case CleanCycleType.Printer: return _scannerDetail.CleanPrinter;
                 default: return null;
             }
         }
 
         /// <summary>
-        /// Track, DryFlow and Scanner are always offered, the rest depend on the scanner's
+        /// PaperPath, MainRoller and General are always offered, the rest depend on the scanner's
         /// capabilities, and unlisted types are never offered.
         /// </summary>
         private bool GetStepAvailable(CleanCycleType cleancycletype)
         {
             switch (cleancycletype)
             {
-                case CleanCycleType.Track: return true; // always
-                case CleanCycleType.CleanCard: return _scannerDetail.CapFeeder.Available;
-                case CleanCycleType.DryFlow: return true; // always
-                case CleanCycleType.Scanner: return true; // always
-                case CleanCycleType.CardCoder: return _scannerDetail.CapMsr.Available;
+                case CleanCycleType.PaperPath: return true; // always
+                case CleanCycleType.FeedRoller: return _scannerDetail.CapFeeder.Available;
+                case CleanCycleType.MainRoller: return true; // always
+                case CleanCycleType.General: return true; // always
+                case CleanCycleType.Msr: return _scannerDetail.CapMsr.Available;
                 case CleanCycleType.Printer: return _scannerDetail.CapPrinter.Available;
                 default: return false;
             }
@@ -440,11 +444,11 @@ namespace Sci.Utility
             {
                 // The text box XML is sent as is, and any reply other than "Success" is treated as
                 // failure.
-                result = _sciScanner.StartOperation(StartType.StartLicenseUpdate, request);
+                result = _sciScanner.StartOperation(StartType.Maintenance, request);
 
                 if (!result.Equals("Success"))
                 {
-                    throw new Exception("StartOperation - " + StartType.AuthenticateUpdateLicense.ToString() + " failed. " + result);
+                    throw new Exception("StartOperation - " + StartType.Maintenance.ToString() + " failed. " + result);
                 }
 
                 ShowState("Busy");
@@ -513,7 +517,7 @@ namespace Sci.Utility
             ClearState();
             try
             {
-                result = _sciScanner.CompleteOperation(CompleteType.Reset);
+                result = _sciScanner.CompleteOperation(CompleteType.ErrorAck);
                 ShowState();
 
                 // show complete response
@@ -709,10 +713,10 @@ namespace Sci.Utility
 
             try
             {
-                // Only Track runs repeatedly with a doc-detect response; every other type runs
+                // Only PaperPath runs repeatedly with a doc-detect response; every other type runs
                 // once.
-                _runMulti = (_cleanCycleType == CleanCycleType.Track);
-                _docDetect = (_cleanCycleType == CleanCycleType.Track);
+                _runMulti = (_cleanCycleType == CleanCycleType.PaperPath);
+                _docDetect = (_cleanCycleType == CleanCycleType.PaperPath);
                 StartOperationCleaning(_cleanCycleType, true, false, true);
                 return true;
             }
@@ -726,9 +730,9 @@ namespace Sci.Utility
             }
             finally
             {
-                // Track keeps the action button usable so the operator can press End step to stop
+                // PaperPath keeps the action button usable so the operator can press End step to stop
                 // the repeating run; other types keep it disabled.
-                buttonStepAction.Enabled = (_cleanCycleType == CleanCycleType.Track);
+                buttonStepAction.Enabled = (_cleanCycleType == CleanCycleType.PaperPath);
                 ShowState();
             }
         }
@@ -742,7 +746,7 @@ namespace Sci.Utility
         internal void StartOperationCleaning(CleanCycleType cleancycletype, bool execute, bool update, bool async)
         {
             StartOperationDetail start = new StartOperationDetail();
-            start.StartType = StartType.StartCleanCycle.ToString();
+            start.StartType = StartType.CleanCycle.ToString();
             start.StartTimeout = "Never";
             start.ImageDataPath = string.Empty;
 
@@ -760,18 +764,18 @@ namespace Sci.Utility
             start.Micr = new MicrDetail();
             start.Micr.Enabled = false;
 
-            // Only an executing Track run asks for a doc-detect response. timerResponse_Tick
+            // Only an executing PaperPath run asks for a doc-detect response. timerResponse_Tick
             // relies on _docDetect matching this to know how many responses to read.
-            if (cleancycletype == CleanCycleType.Track && execute) // auto-detect
+            if (cleancycletype == CleanCycleType.PaperPath && execute) // auto-detect
             {
                 start.Directives = new DirectivesDetail();
                 start.Directives.ResponseData = new ResponseDataDetail();
-                start.Directives.ResponseData.SendDocDetect = true; // Always for Track
+                start.Directives.ResponseData.SendDocDetect = true; // Always for PaperPath
             }
 
             string xmlstart = SolveVik.SerializeObject(start);
 
-            string result = _sciScanner.StartOperation(StartType.StartCleanCycle, xmlstart);
+            string result = _sciScanner.StartOperation(StartType.CleanCycle, xmlstart);
             if (!result.Equals("Success"))
             {
                 throw new Exception("CleanCycle failed - " + result);
@@ -804,9 +808,9 @@ namespace Sci.Utility
                 case "Exception":
                 case "Reconnected":
                 case "Cancelled":
-                    throw new Exception("WaitResponse - " + StartType.StartLicenseUpdate.ToString() + " failed. " + result);
+                    throw new Exception("WaitResponse - " + StartType.Maintenance.ToString() + " failed. " + result);
                 case "":
-                    throw new Exception("WaitResponse - " + StartType.StartLicenseUpdate.ToString() + " failed. " + result);
+                    throw new Exception("WaitResponse - " + StartType.Maintenance.ToString() + " failed. " + result);
                 default:
                     _responseData = (QUARORO.Sci.Xml.ResponseData)SolveVik.DeserializeObject(result, typeof(QUARORO.Sci.Xml.ResponseData));
                     if (_responseData.Exception != null)
@@ -1100,7 +1104,7 @@ namespace Sci.Utility
         private void timerResponse_Tick(object sender, EventArgs e)
         {
             // Disabled first so the 50 ms timer cannot fire again while GetResponseWait blocks.
-            // Only StartOperationCleaning with async set turns it back on, so a Track run keeps
+            // Only StartOperationCleaning with async set turns it back on, so a PaperPath run keeps
             // repeating and every other type is polled once.
             timerResponse.Enabled = false;
 
@@ -1109,7 +1113,7 @@ namespace Sci.Utility
             try
             {
                 IsScanStop();
-                // A Track start asks for SendDocDetect, so an extra response arrives before the
+                // A PaperPath start asks for SendDocDetect, so an extra response arrives before the
                 // completion response and must be read first.
                 if (_docDetect)
                 {
@@ -1234,7 +1238,7 @@ namespace Sci.Utility
             try
             {
                 _sciScanner.Stop = true;
-                _sciScanner.CompleteOperation(CompleteType.Abort);
+                _sciScanner.CompleteOperation(CompleteType.OperationAbort);
                 Thread.Sleep(500);
             }
             catch { }
