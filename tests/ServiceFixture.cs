@@ -32,17 +32,17 @@ namespace QUARORO.Tests
         /// <summary>
         /// Waits until the service answers and the device has connected.
         /// </summary>
-        public void WaitForClaim(ScannerType scannerType)
+        public static void WaitForClaim(ScannerType scannerType, string user = "fixture")
         {
             var sci = new CDralaBex();
             var deadline = DateTime.Now.AddSeconds(90);
             string response;
-            while ((response = sci.ClaimScanner("fixture", scannerType)) != "Success")
+            while ((response = sci.ClaimScanner(user, scannerType)) != "Success")
             {
                 if (DateTime.Now > deadline) throw new TimeoutException("Service answers: " + response);
                 Thread.Sleep(500);
             }
-            sci.ReleaseScanner("fixture");
+            sci.ReleaseScanner(user);
         }
 
         /// <summary>

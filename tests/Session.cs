@@ -49,9 +49,18 @@ namespace QUARORO.Tests
             return Next();
         }
 
+        /// <summary>
+        /// The next response; a network scanner answers at once, so it is polled.
+        /// </summary>
         public ResponseData Next()
         {
+            var deadline = DateTime.Now.AddSeconds(30);
             var xml = Sci.GetResponseXml(User, true);
+            while (xml.Length == 0 && DateTime.Now < deadline)
+            {
+                System.Threading.Thread.Sleep(100);
+                xml = Sci.GetResponseXml(User, true);
+            }
             Assert.StartsWith("<?xml", xml);
             return (ResponseData)SolveVik.DeserializeObject(xml, typeof(ResponseData));
         }
