@@ -110,6 +110,19 @@ namespace QUARORO.Tests
         }
 
         [Fact]
+        public void ErrorAckAfterAFailedCleanRecoversTheTrack()
+        {
+            using (var session = new Session(Device))
+            {
+                session.Run(StartType.ScanDecisionItem);
+                Assert.Equal("0x2092", Session.Numbers(session.Run(StartType.CleanCycle, d => d.CleanCycle.CycleType = "PaperPath")));
+                Assert.Equal("Error", session.Sci.GetState(session.User));
+                Assert.Equal("Success", session.Complete(CompleteType.ErrorAck));
+                Assert.Equal("IDLE", session.Next().Scanner.ScanState);
+            }
+        }
+
+        [Fact]
         public void IdCardIsCountedApart()
         {
             using (var session = new Session(Device))
@@ -176,7 +189,10 @@ namespace QUARORO.Tests
                 {
                     var counters = typeof(ScannerDetail).GetProperty("Clean" + type);
                     var before = (CleanCycleData)counters.GetValue(session.Scanner());
+                    var clean = System.Diagnostics.Stopwatch.StartNew();
                     Assert.Equal("[CleanCycleComplete]", session.Run(StartType.CleanCycle, d => d.CleanCycle.CycleType = type.ToString()).Notifications);
+                    // The rollers get a timed clean of 5 s.
+                    Assert.Equal(type == CleanCycleType.MainRoller || type == CleanCycleType.FeedRoller, clean.ElapsedMilliseconds >= 5000);
                     Assert.Equal("[CleanCycleComplete]", session.Run(StartType.CleanCycle, d =>
                     {
                         d.CleanCycle = new CleanCycleDetail { CycleType = type.ToString(), UpdateDate = true, UpdateDocCount = true, UpdateCycleCount = true };
