@@ -74,6 +74,8 @@ namespace QUARORO.Tests
                 Assert.Equal("II*", Encoding.ASCII.GetString(Convert.FromBase64String(response.ImageFront.Base64Data), 0, 3));
                 Assert.True(response.ImageBack.Size > 0);
                 Assert.Equal("Idle", session.Sci.GetState(session.User));
+                var bmp = session.Run(StartType.ScanSingleItem, d => d.Image.Format = "Bmp");
+                Assert.Equal("BM", Encoding.ASCII.GetString(Convert.FromBase64String(bmp.ImageFront.Base64Data), 0, 2));
             }
         }
 

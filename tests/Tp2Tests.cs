@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using QUARORO.Sci;
 using QUARORO.Sci.Xml;
 using Xunit;
@@ -47,6 +48,8 @@ namespace QUARORO.Tests
                 Assert.False(string.IsNullOrEmpty(response.Micr.MicrLine));
                 Assert.DoesNotContain("?", response.Micr.MicrLine);
                 Assert.NotEqual(response.ImageFront.Base64Data, response.ImageBack.Base64Data);
+                var bmp = session.Run(StartType.ScanSingleItem, d => d.Image.Format = "Bmp");
+                Assert.Equal("BM", Encoding.ASCII.GetString(Convert.FromBase64String(bmp.ImageFront.Base64Data), 0, 2));
             }
         }
 

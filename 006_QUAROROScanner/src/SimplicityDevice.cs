@@ -4265,9 +4265,12 @@ namespace QUARORO.Scanner
                 bmp = new Bitmap(mem);
 
                 ColorPalette pal = bmp.Palette;
-                pal.Entries[0] = Color.Black;
-                pal.Entries[1] = Color.White;
-                bmp.Palette = pal;
+                if (pal.Entries.Length > 1)
+                {
+                    pal.Entries[0] = Color.Black;
+                    pal.Entries[1] = Color.White;
+                    bmp.Palette = pal;
+                }
             }
 
             return bmp;

@@ -2574,8 +2574,8 @@ namespace QUARORO.Scanner
         }
 
         /// <summary>
-        /// Forces palette entry 0 to black and entry 1 to white. The image must have a palette with
-        /// at least two entries, as a bilevel TIFF does.
+        /// Forces palette entry 0 to black and entry 1 to white where the image has a palette of at
+        /// least two entries; an image loaded without one (libgdiplus's 24 bpp) is kept as it is.
         /// </summary>
         private System.Drawing.Bitmap TiffByteArrayToBmp(byte[] tiff)
         {
@@ -2585,9 +2585,12 @@ namespace QUARORO.Scanner
             {
                 image                           = new System.Drawing.Bitmap(ms);
                 System.Drawing.Imaging.ColorPalette colorpal = image.Palette;
-                colorpal.Entries[0]             = System.Drawing.Color.Black;
-                colorpal.Entries[1]             = System.Drawing.Color.White;
-                image.Palette                   = colorpal;
+                if (colorpal.Entries.Length > 1)
+                {
+                    colorpal.Entries[0]         = System.Drawing.Color.Black;
+                    colorpal.Entries[1]         = System.Drawing.Color.White;
+                    image.Palette               = colorpal;
+                }
             }
             return image;
         }
