@@ -27,9 +27,9 @@ namespace QUARORO.Scanner
             }
             catch (Exception Ex)
             {
-                // Failures are only traced; _scannerManager then stays null and every later
-                // forwarding call throws NullReferenceException.
+                // Traced, then passed on: without its manager the object cannot serve a call.
                 hostlog.Trace("REMOTE - CalnoDor - Constructor - Exception: " + Ex.Message);
+                throw;
             }
             finally
             {

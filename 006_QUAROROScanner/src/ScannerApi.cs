@@ -185,6 +185,8 @@ namespace QUARORO.Scanner
             catch (Exception ex)
             {
                 _loggerWorker.LogWarning(TRACENAME + "SIM_LoadFraudRcp " + fraudmoduleid.ToString() + " - ret[" + ret.ToString() + "]  EXCEPTION - " + ex.Message);
+                if (ret == 0)
+                    ret = ECXSCANNEREXCEPTION;
             }
 
             return (ret == 0);
@@ -542,6 +544,9 @@ namespace QUARORO.Scanner
                     // finally trace still records them.
                     if (ret != RdmposReplyType.RDMCMD_REPLY_TIMEOUT)
                         _loggerWorker.LogWarning(TRACENAME + "SIM_ExecuteCommand: " + log.ToString() + ex.Message);   
+                    // An exception before the reply was decoded is no success.
+                    if (ret == RdmposReplyType.RDMPOS_OK)
+                        ret = RdmposReplyType.RDMCMD_REPLYERR_UNKNOWN;
                     return ret;
                 }
                 finally
@@ -650,7 +655,7 @@ namespace QUARORO.Scanner
                 {
                     UTF8Encoding utf8 = new UTF8Encoding();
                     string unicodeString = utf8.GetString(data);
-                    data = new byte[unicodeString.Length + 1];
+                    data = new byte[utf8.GetByteCount(unicodeString) + 1];
                     utf8.GetBytes(unicodeString).CopyTo(data, 0);
                 }
                 // The allocation is one byte larger than the copied data, and that last byte is

@@ -1150,7 +1150,7 @@ namespace QUARORO.Scanner
             try
             {
                 _loggerWorker.Trace(TRACENAME + "Check registry entry for RDMSIMDRVS");
-                RegistryKey RegKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\RDMSIMDRVS\\Enum", false);
+                using (RegistryKey RegKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\RDMSIMDRVS\\Enum", false))
                 if (RegKey != null)
                 {
                     object countobj = RegKey.GetValue("Count");
@@ -2055,7 +2055,7 @@ namespace QUARORO.Scanner
         {
             byte[] workspace = ReadEeprom(address, 4);
             uint doccount = BitConverter.ToUInt32(workspace, 0);
-            if (doccount == 0xFFFF)
+            if (doccount == UInt32.MaxValue)
             {
                 //never cleared
                 doccount = 0;
@@ -2068,7 +2068,7 @@ namespace QUARORO.Scanner
         {
             byte[] workspace = ReadEeprom(address, 4);
             ushort cyclecount = BitConverter.ToUInt16(workspace, 0);
-            if (cyclecount == Byte.MaxValue)
+            if (cyclecount == UInt16.MaxValue)
             {
                 //never cleared
                 cyclecount = 0;
@@ -2081,7 +2081,7 @@ namespace QUARORO.Scanner
         {
             byte[] workspace = ReadEeprom(address, 4);
             uint runcount = BitConverter.ToUInt32(workspace, 0);
-            if (runcount == 0xFFFF)
+            if (runcount == UInt32.MaxValue)
             {
                 //never cleared
                 runcount = 0;
@@ -3448,8 +3448,10 @@ namespace QUARORO.Scanner
             try
             {
                 MemoryMappedFileSecurity mmfsecurity = new MemoryMappedFileSecurity();
+                // Clients open the images by the mapping's name to read them; only this process,
+                // which holds the handles, writes them.
                 SecurityIdentifier sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                mmfsecurity.AddAccessRule(new AccessRule<MemoryMappedFileRights>(sid, MemoryMappedFileRights.FullControl, AccessControlType.Allow));
+                mmfsecurity.AddAccessRule(new AccessRule<MemoryMappedFileRights>(sid, MemoryMappedFileRights.Read, AccessControlType.Allow));
 
                 _frontImageMMF = MemoryMappedFile.CreateNew("DralaBex_FrontImage", (long)65535000, MemoryMappedFileAccess.ReadWrite, MemoryMappedFileOptions.None, mmfsecurity, HandleInheritability.Inheritable);
                 _backImageMMF = MemoryMappedFile.CreateNew("DralaBex_BackImage", (long)65535000, MemoryMappedFileAccess.ReadWrite, MemoryMappedFileOptions.None, mmfsecurity, HandleInheritability.Inheritable);
@@ -3798,11 +3800,11 @@ namespace QUARORO.Scanner
                 }
                 else
                 {
-                    _scannerCurrentEndorseText = endorsement;
                     if (!_scannerApi.GetEndorseBitmap(endorsement, _deviceConfiguration.EndorseType.Equals(EndorsementType.Bold.ToString()), ref bitmap))
                     {
                         throw new ScannerException("EndorseBitmap: '" + endorsement + "'", "Check input data");
                     }
+                    _scannerCurrentEndorseText = endorsement;
 
                     UInt16 bitmaplength = (UInt16)bitmap.Length;
 
@@ -3865,6 +3867,11 @@ namespace QUARORO.Scanner
             if (response == RdmposReplyType.RDMPOS_OK)
             {
                 ParseScanWaitResponse(reply);
+            }
+            else
+            {
+                // The device may not hold the bitmap, so the next endorsement sends it again.
+                _scannerCurrentEndorseText = string.Empty;
             }
 
             ThrowScanErrorDetails(response, false);
@@ -4214,8 +4221,8 @@ namespace QUARORO.Scanner
 
                     if (imagedetail.Format.Equals(ImageFormatType.Bmp.ToString()))
                     {
-                        Bitmap ecximage = TiffByteArrayToBmp(bytes);
-                        bytes = BmpToByteArray(ecximage);
+                        using (Bitmap ecximage = TiffByteArrayToBmp(bytes))
+                            bytes = BmpToByteArray(ecximage);
                     }
 
                     if ((_deviceCaps[DevCapType.Model].Detail.Equals("QCX") && imagedetail.Resolution > 300)
@@ -4260,17 +4267,16 @@ namespace QUARORO.Scanner
 
             Bitmap bmp = null;
 
-            using (System.IO.MemoryStream mem = new System.IO.MemoryStream(tiff))
-            {
-                bmp = new Bitmap(mem);
+            // The stream is left open: a bitmap reads from its stream for as long as it lives.
+            System.IO.MemoryStream mem = new System.IO.MemoryStream(tiff);
+            bmp = new Bitmap(mem);
 
-                ColorPalette pal = bmp.Palette;
-                if (pal.Entries.Length > 1)
-                {
-                    pal.Entries[0] = Color.Black;
-                    pal.Entries[1] = Color.White;
-                    bmp.Palette = pal;
-                }
+            ColorPalette pal = bmp.Palette;
+            if (pal.Entries.Length > 1)
+            {
+                pal.Entries[0] = Color.Black;
+                pal.Entries[1] = Color.White;
+                bmp.Palette = pal;
             }
 
             return bmp;
@@ -4666,7 +4672,7 @@ namespace QUARORO.Scanner
                 msr.AdditionalData = trackdata.Substring(posC + 1).Replace(@"%", " ").Replace(@"?", " ").Replace(";", " ");
                 msr.ExpirationDate = msr.AdditionalData.Substring(0, 4);
                 msr.ServiceCode = msr.AdditionalData.Substring(4, 3);
-                msr.DiscretionaryData = msr.AdditionalData.Substring(8).Replace(@"%", " ").Replace(@"?", " ").Replace(";", " ");
+                msr.DiscretionaryData = msr.AdditionalData.Substring(7).Replace(@"%", " ").Replace(@"?", " ").Replace(";", " ");
             }
             catch (Exception ex)
             {
@@ -4694,7 +4700,7 @@ namespace QUARORO.Scanner
                 msr.AdditionalData = trackdata.Substring(posB + 1).Replace(@"%", " ").Replace(@"?", " ").Replace(";", " ");
                 msr.ExpirationDate = msr.AdditionalData.Substring(0, 4);
                 msr.ServiceCode = msr.AdditionalData.Substring(4, 3);
-                msr.DiscretionaryData = msr.AdditionalData.Substring(8).Replace(@"%", " ").Replace(@"?", " ").Replace(";", " ");
+                msr.DiscretionaryData = msr.AdditionalData.Substring(7).Replace(@"%", " ").Replace(@"?", " ").Replace(";", " ");
             }
             catch (Exception ex)
             {
@@ -4723,7 +4729,7 @@ namespace QUARORO.Scanner
                 if (posStart == -1) return msr;
                 if (posStop == -1) return msr;
 
-                msr.PrimaryAccountNumber = trackdata.Substring(posStart + 1, (posStop - posStart));
+                msr.PrimaryAccountNumber = trackdata.Substring(posStart + 1, (posStop - posStart - 1));
                 msr.AdditionalData = trackdata.Substring(posStop + 1).Replace(@"%", " ").Replace(@"?", " ").Replace(";", " ");
             }
             catch (Exception ex)
