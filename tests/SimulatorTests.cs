@@ -94,6 +94,7 @@ namespace QUARORO.Tests
                 Assert.Equal("Success", session.Complete(CompleteType.DecisionReject));
                 Assert.Contains("[Rejected]", session.Next().Notifications);
                 Assert.Equal("Idle", session.Sci.GetState(session.User));
+
             }
         }
 
@@ -255,6 +256,13 @@ namespace QUARORO.Tests
                 Assert.Equal("", session.Sci.GetResponseXml(session.User, false));
                 Assert.Equal("Success", session.Start(StartType.SwipeMsrCard));
                 Assert.Equal("SwipeMsrCard", session.Next().StartType);
+
+                // A client made while a call waits (a 5 s clean) leaves that call's lock alone.
+                Assert.Equal("Success", session.Start(StartType.CleanCycle, d => d.CleanCycle.CycleType = "MainRoller"));
+                var waiting = System.Threading.Tasks.Task.Run(() => session.Sci.GetResponseXml(session.User, true));
+                System.Threading.Thread.Sleep(1000);
+                new CDralaBex();
+                Assert.StartsWith("<?xml", waiting.Result);
             }
         }
     }

@@ -16,12 +16,11 @@ namespace QUARORO.Sci
         /// This is static, so all instances share it. Each public method holds it for the whole
         /// call, so calls into the backend never overlap.
         /// </summary>
-        private static Mutex _mutex = null;
+        private static readonly Mutex _mutex = new Mutex();
         private IDralaBex _quaroroScanner;
 
         public CDralaBex()
         {
-            _mutex = new Mutex();
         }
 
         public string ClaimScanner(string userId, ScannerType scannerType)
