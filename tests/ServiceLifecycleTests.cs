@@ -31,6 +31,10 @@ namespace QUARORO.Tests
                 Assert.Equal("SwipeMsrCard", session.Next().StartType);
             }
 
+            // Stopped while paused. The pause waits up to one 2 s poll of the command threads;
+            // mono-service does not see a signal that comes while it pauses.
+            _service.Signal("USR1");
+            Thread.Sleep(3000);
             _service.Signal("TERM");
             Assert.True(_service.WaitForExit());
             Assert.Equal("No Service", new CDralaBex().ClaimScanner("teller", ScannerType.CalnoDor));

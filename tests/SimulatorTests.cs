@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text;
 using QUARORO.Sci;
 using QUARORO.Sci.Xml;
@@ -95,6 +96,13 @@ namespace QUARORO.Tests
                 Assert.Contains("[Rejected]", session.Next().Notifications);
                 Assert.Equal("Idle", session.Sci.GetState(session.User));
 
+                // A new IRN on accept gathers each image again under its own name.
+                var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+                session.Run(StartType.ScanDecisionItem, d => { d.ImageDataPath = folder; d.AuxImage.Enabled = true; d.AuxImage.Surfaces = "Front"; });
+                Assert.Equal("Success", session.Complete(CompleteType.DecisionAccept, SolveVik.SerializeObject(new CompleteOperationDetail { MetaData = new MetaDataDetail { Irn = "X1234" } })));
+                var accepted = session.Next();
+                Assert.EndsWith("X1234_Front.bin", accepted.ImageFront.Filename);
+                Assert.EndsWith("X1234_AuxFront.bin", accepted.AuxImageFront.Filename);
             }
         }
 

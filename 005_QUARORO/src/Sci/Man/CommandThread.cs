@@ -110,7 +110,8 @@ namespace QUARORO.Sci.Man
                     {
                         _loggerControl.Trace(TRACENAME + Thread.CurrentThread.Name + " ExecuteCommandsForever - suspended.");
                         _loggerControl.LogTrace();
-                        Thread.Sleep(loopms);
+                        // A shutdown while suspended still ends the loop.
+                        if (WaitHandle.WaitAny(_waitHandles, loopms) != WaitHandle.WaitTimeout) break;
                         loopms = 2000;
                         continue;
                     }

@@ -367,10 +367,11 @@ namespace QUARORO.Sci.Man
                 else
                 {
                     // Stepping back below Start wraps to Limit, not to LimitReset. With Start 1,
-                    // Increment 1 and Limit 10, going back from 1 gives 10.
+                    // Increment 1 and Limit 10, going back from 1 gives 10. As in
+                    // NextUserSequence, a Limit of zero or less means no limit: int.MaxValue.
                     this._userSequence -= this._currentStartOperationDetail.Directives.UserSequence.Increment;
                     if (this._userSequence < this._currentStartOperationDetail.Directives.UserSequence.Start)
-                        this._userSequence = this._currentStartOperationDetail.Directives.UserSequence.Limit;
+                        this._userSequence = (this._currentStartOperationDetail.Directives.UserSequence.Limit > 0 ? this._currentStartOperationDetail.Directives.UserSequence.Limit : int.MaxValue);
                 }
                 this._loggerWorker.Trace(TRACENAME + "PreviousUserSequence " + this._userSequence.ToString());
             }

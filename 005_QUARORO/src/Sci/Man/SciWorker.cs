@@ -553,6 +553,8 @@ namespace QUARORO.Sci.Man
                     responsedata.Scanner = GatherScannerData(ref exceptions);
                     QueueResponse(ref responsedata, ref exceptions, ref notifications);
                     notifications.Clear();
+                    // The scan result goes out under the next sequence number.
+                    responsedata.Sequence++;
                 }
 
                 _lastOperationTime = BeginNewItemScan(StartType.ScanSingleItem, feedrate);
@@ -1081,6 +1083,7 @@ namespace QUARORO.Sci.Man
                             responsedata.Scanner = GatherScannerData(ref exceptions);
                             QueueResponse(ref responsedata, ref exceptions, ref notifications);
                             notifications.Clear();
+                            responsedata.Sequence++;
                         }
 
                         scanobjects[1] = _operationStart.Details.Image.Resolution;
@@ -1178,7 +1181,10 @@ namespace QUARORO.Sci.Man
                 }
             }
 
-            // apply physical wildcards to the correct physical endorsement... trailedge.
+            // apply physical wildcards to a copy of the correct physical endorsement... trailedge,
+            // so the wildcards stay in the start and complete details they came from.
+            if (physicalendorsement != null)
+                physicalendorsement = new QUARORO.Sci.Xml.PhysicalEndorsementDetail { Enabled = physicalendorsement.Enabled, ReferenceEdge = physicalendorsement.ReferenceEdge, XOffset = physicalendorsement.XOffset, Type = physicalendorsement.Type, Data = physicalendorsement.Data };
             ApplyPhysicalEndorsementWildCards(ref physicalendorsement, _decisionResponse.Item.Irn, _decisionResponse.Item.Count);
 
             if (_operationComplete.Details.Frank != null)
@@ -1291,13 +1297,13 @@ namespace QUARORO.Sci.Man
 
                     if (_operationStart.IsGatherAuxImageFront)
                     {
-                        metadatadetail.VirtualEndorsement = NewVirtualEndorsement(virtualendorsement, _operationStart.Details.Image.Surfaces, "Front", metadatadetail.Irn);
-                        _decisionResponse.ImageFront = GatherImageData(imdetail, "AuxFront", metadatadetail, ref exceptions, ref notifications);
+                        metadatadetail.VirtualEndorsement = NewVirtualEndorsement(virtualendorsement, _operationStart.Details.AuxImage.Surfaces, "Front", metadatadetail.Irn);
+                        _decisionResponse.AuxImageFront = GatherImageData(_operationStart.Details.AuxImage, "AuxFront", metadatadetail, ref exceptions, ref notifications);
                     }
                     if (_operationStart.IsGatherAuxImageBack)
                     {
-                        metadatadetail.VirtualEndorsement = NewVirtualEndorsement(virtualendorsement, _operationStart.Details.Image.Surfaces, "Back", metadatadetail.Irn);
-                        _decisionResponse.ImageBack = GatherImageData(imdetail, "AuxBack", metadatadetail, ref exceptions, ref notifications);
+                        metadatadetail.VirtualEndorsement = NewVirtualEndorsement(virtualendorsement, _operationStart.Details.AuxImage.Surfaces, "Back", metadatadetail.Irn);
+                        _decisionResponse.AuxImageBack = GatherImageData(_operationStart.Details.AuxImage, "AuxBack", metadatadetail, ref exceptions, ref notifications);
                     }
                 }
 

@@ -24,8 +24,7 @@ namespace QUARORO.Sci.Man
 
             _loggerControl.Trace(TRACENAME + "Constructor");
 
-            // If construction fails partway, the exception is only logged, so later calls can hit
-            // null fields.
+            // If construction fails partway, the exception is logged and passed on.
             try
             {
                 //create response queue
@@ -45,6 +44,7 @@ namespace QUARORO.Sci.Man
             {
                 _loggerControl.LogError(150, TRACENAME + "Failed to initialize" + Environment.NewLine +
                     _loggerControl.FormatException(ex));
+                throw;
             }
         }
 
@@ -89,9 +89,10 @@ namespace QUARORO.Sci.Man
                 bool useExistingBaseline = (!string.IsNullOrWhiteSpace(_userId) && _userId == userid);
 
                 _userId = userid;
-                // This clear runs without the lock on the command queue, unlike the other clears
-                // in this class.
-                _commandQueue.Clear();
+                lock (_commandQueue)
+                {
+                    _commandQueue.Clear();
+                }
 
                 _loggerControl.Trace(TRACENAME + "Claim - Scanner Information" 
                     + Environment.NewLine + _sciWorker.ScannerDetailXml);
