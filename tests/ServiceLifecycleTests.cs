@@ -1,4 +1,5 @@
 using System.Threading;
+using System.Windows.Forms;
 using QUARORO.Sci;
 using Xunit;
 
@@ -31,12 +32,23 @@ namespace QUARORO.Tests
                 Assert.Equal("SwipeMsrCard", session.Next().StartType);
             }
 
-            // Stopped while paused. The pause waits up to one 2 s poll of the command threads;
-            // mono-service does not see a signal that comes while it pauses.
-            _service.Signal("USR1");
-            Thread.Sleep(3000);
-            _service.Signal("TERM");
-            Assert.True(_service.WaitForExit());
+            // Stopped while paused, with the utility open: a step then marked complete is refused
+            // with a message.
+            using (var utility = new Utility())
+            {
+                Assert.True(utility.PumpUntil(() => utility.Get<TabControl>("tabUtil").Enabled));
+                // The pause waits up to one 2 s poll of the command threads; mono-service does not
+                // see a signal that comes while it pauses.
+                _service.Signal("USR1");
+                Thread.Sleep(3000);
+                _service.Signal("TERM");
+                Assert.True(_service.WaitForExit());
+
+                utility.Get<RadioButton>("radioButtonCleanAll").Checked = true;
+                utility.Click("buttonStepNext_Click");
+                utility.Click("buttonStepRecord_Click");
+                Assert.Single(utility.Boxes);
+            }
             Assert.Equal("No Service", new CDralaBex().ClaimScanner("teller", ScannerType.CalnoDor));
         }
     }

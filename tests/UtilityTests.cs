@@ -1,7 +1,10 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using QUARORO.Sci;
 using QUARORO.Sci.Xml;
+using Sci.Utility;
 using Xunit;
 
 namespace QUARORO.Tests
@@ -58,11 +61,50 @@ namespace QUARORO.Tests
                 Assert.Equal("End step", action.Text);
                 Assert.True(utility.PumpUntil(() => utility.Scanner.MetaItemScanCount >= items + 2));
 
-                utility.Click("buttonStepAction_Click");
+                // End step, pressed while the form waits for the scanner, ends the run for good.
+                var end = new Timer { Interval = 300 };
+                end.Tick += (s, e) => { end.Stop(); utility.Click("buttonStepAction_Click"); };
+                end.Start();
+                Assert.True(utility.PumpUntil(() => action.Text == "Run step" && utility.State == "Ready"));
+                var ended = utility.Scanner.MetaItemScanCount;
+                utility.PumpUntil(() => false, 3);
+                Assert.Equal(ended, utility.Scanner.MetaItemScanCount);
                 Assert.Equal("Run step", action.Text);
                 Assert.True(utility.Get<Button>("buttonStepRecord").Enabled);
-                Assert.True(utility.PumpUntil(() => utility.State == "Ready"));
                 Assert.Empty(utility.Boxes);
+            }
+        }
+
+        [Fact]
+        public void StepsComeFromScannerCareXmlInTheCurrentFolder()
+        {
+            var home = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            try
+            {
+                // Without the file the cleaning page is left out.
+                using (var utility = Started())
+                {
+                    Assert.DoesNotContain(utility.Get<TabPage>("_cleanTab"), utility.Get<TabControl>("tabUtil").TabPages.Cast<TabPage>());
+                    Assert.Single(utility.Boxes);
+                }
+                // An action step that runs once gives the step's controls back when it completes.
+                File.WriteAllText("ScannerCare.xml", SolveVik.SerializeObject(new CleanSteps
+                {
+                    Steps = new[] { new CleanStep { Id = "MainRoller", Title = "Clean the rollers", Action = true, Directions = new[] { "Press Run step." } } }
+                }));
+                using (var utility = Started())
+                {
+                    utility.Click("buttonStepAction_Click");
+                    var action = utility.Get<Button>("buttonStepAction");
+                    Assert.True(utility.PumpUntil(() => action.Text == "Run step"));
+                    Assert.True(utility.Get<Button>("buttonStepRecord").Enabled);
+                    Assert.Empty(utility.Boxes);
+                }
+            }
+            finally
+            {
+                Environment.CurrentDirectory = home;
             }
         }
 

@@ -141,8 +141,17 @@ namespace Sci.Utility
                         // Load all supported steps
                         LoadCleaning();
 
-                        // Display track steps
-                        DisplayCleaningSteps();
+                        if (_cleaningSteps == null)
+                        {
+                            // Without its steps (ScannerCare.xml not read) the page is removed as
+                            // for EC9600.
+                            tabUtil.TabPages.Remove(_cleanTab);
+                        }
+                        else
+                        {
+                            // Display track steps
+                            DisplayCleaningSteps();
+                        }
                     }
 
                     // The tabs and RESET start disabled in the designer and are enabled only once
@@ -321,7 +330,7 @@ namespace Sci.Utility
         }
 
         /// <summary>
-        /// Only these four types carry stored cycle data; any other type gets null.
+        /// The stored cycle data of each step type the form can offer (see GetStepAvailable).
         /// </summary>
         private CleanCycleData GetCleanCycleData(CleanCycleType cleancycletype)
         {
@@ -331,6 +340,8 @@ namespace Sci.Utility
                 case CleanCycleType.General: return _scannerDetail.CleanGeneral;
                 case CleanCycleType.Msr: return _scannerDetail.CleanMsr;
                 case CleanCycleType.Printer: return _scannerDetail.CleanPrinter;
+                case CleanCycleType.MainRoller: return _scannerDetail.CleanMainRoller;
+                case CleanCycleType.FeedRoller: return _scannerDetail.CleanFeedRoller;
                 default: return null;
             }
         }
@@ -634,10 +645,10 @@ namespace Sci.Utility
             try
             {
                 // This is a separate if, so "Off Line" also runs through the chain below, matches
-                // nothing and keeps Ready in black. A state not listed leaves the label as it was.
+                // nothing and stays in black. A state not listed leaves the label as it was.
                 if (state == "Off Line")
                 {
-                    toolStripState.Text = "Ready";
+                    toolStripState.Text = state;
                     toolStripState.ForeColor = Color.Black;
                 }
                 if (state == "Idle")
@@ -731,8 +742,8 @@ namespace Sci.Utility
             finally
             {
                 // PaperPath keeps the action button usable so the operator can press End step to stop
-                // the repeating run; other types keep it disabled.
-                buttonStepAction.Enabled = (_cleanCycleType == CleanCycleType.PaperPath);
+                // the repeating run; other types keep it as set above (usable after a failed start).
+                buttonStepAction.Enabled |= (_cleanCycleType == CleanCycleType.PaperPath);
                 ShowState();
             }
         }
@@ -971,6 +982,8 @@ namespace Sci.Utility
                 // The button text is the run state: "End step" means a run is in progress.
                 if (buttonStepAction.Text.Equals("End step"))
                 {
+                    // The pending response tick sees this and ends the run.
+                    _stop = true;
                     Scanner_Reset();
 
                     buttonStepAction.Text = "Run step";
@@ -1013,6 +1026,10 @@ namespace Sci.Utility
                 RefreshCleaningSteps();
 
                 DisplayCleaningSteps();
+            }
+            catch (Exception x)
+            {
+                MessageBox.Show(x.Message, _cleanCycleType.ToString());
             }
             finally
             {
@@ -1125,6 +1142,7 @@ namespace Sci.Utility
 
                 // get completion response
                 response = _sciScanner.GetResponseWait();
+                IsScanStop();
                 HandleResponseExceptions(response);
 
                 // Reached only when the completion response raised nothing; this is what lets an
@@ -1137,13 +1155,14 @@ namespace Sci.Utility
                     StartOperationCleaning(_cleanCycleType, true, false, true);
                 }
             }
-            catch
+            catch (Exception x)
             {
-                // Any failure lands here, including the "Stopped" from IsScanStop. An abort is
-                // sent only when the run was not stopped and the scanner reports something other
-                // than Idle.
+                // Any failure lands here, including the "Stopped" from IsScanStop. A failure is
+                // shown, and an abort sent, only when the run was not stopped; the abort only when
+                // the scanner reports something other than Idle.
                 if (!_stop)
                 {
+                    MessageBox.Show(x.Message, _cleanCycleType.ToString());
                     if (!_sciScanner.State.Equals("Idle"))
                     {
                         Scanner_Reset();
@@ -1152,6 +1171,12 @@ namespace Sci.Utility
             }
             finally
             {
+                // Unless the run goes on (the timer is on again), the step's controls come back.
+                if (!timerResponse.Enabled)
+                {
+                    buttonStepAction.Text = "Run step";
+                    SetInterface(true, _cleaningSteps.Steps[_cleaningIndex].CanSave);
+                }
                 Cursor = Cursors.Default;
             }
         }

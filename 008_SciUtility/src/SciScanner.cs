@@ -118,8 +118,9 @@ namespace Sci.Utility
             finally
             {
                 // Cleared even on exceptions, so later Stop assignments outside a wait are
-                // ignored.
+                // ignored, and a Stop that came with the response ends only this wait.
                 _waiting = false;
+                _stop = false;
             }
             return response;
         }
