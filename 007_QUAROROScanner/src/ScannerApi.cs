@@ -520,6 +520,10 @@ namespace QUARORO.Scanner
                     TRACENAME + "TP2_ExecuteCommand: " + 
                     tracemsg.ToString() + 
                     e.Message);
+
+                // An exception before the reply was decoded is no success.
+                if (retval == RdmposReplyType.RDMPOS_OK)
+                    retval = RdmposReplyType.RDMPOS_NONSCANNERFAILURE;
             }
             finally
             {

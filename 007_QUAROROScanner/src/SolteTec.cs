@@ -32,8 +32,8 @@ namespace QUARORO.Scanner
                 LOGNAME,
                 SECUREAPPNAME);
 
-            // If building the device or the manager throws, the exception is only traced and
-            // _scannerManager stays null for the life of this object.
+            // If building the device or the manager throws, the exception is traced and passed
+            // on: without its manager the object cannot serve a call.
             try
             {
                 // The worker logger is a separate instance, shared by the device and the manager.
@@ -56,6 +56,7 @@ namespace QUARORO.Scanner
             catch (Exception e)
             {
                 loggerMain.Trace("REMOTE - SolteTec - Constructor - Exception: " + e.Message);
+                throw;
             }
             finally
             {

@@ -945,6 +945,8 @@ namespace QUARORO.Scanner
             _currentCaptureMode.DecisionPoint.Exists                = false;
             _currentCaptureMode.MicrOff.Exists                      = false;
             _currentCaptureMode.SideSelect.Exists                   = false;
+            _currentCaptureMode.Omni.Exists                         = false;
+            _currentCaptureMode.Omni.OmniZone.Clear();
             string capturemode                                      = string.Empty;
             byte[] indata                                           = GetConfig(RdmposCfgType.CaptureMode);
             if (indata == null)
@@ -1473,7 +1475,7 @@ namespace QUARORO.Scanner
             try
             {
                 _loggerWorker.Trace(TRACENAME + "Check registry entry for ustp2");
-                RegistryKey ks = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\ustp2\Enum", false);
+                using (RegistryKey ks = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\ustp2\Enum", false))
                 if (ks != null)
                 {
                     object rv = ks.GetValue("Count");
@@ -1488,7 +1490,7 @@ namespace QUARORO.Scanner
                 }
                 _loggerWorker.Trace(TRACENAME + "No registry entry for ustp2 - no connection");
                 _loggerWorker.Trace(TRACENAME + "Check registry entry for ustp2x64");
-                ks = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\ustp2x64\Enum", false);
+                using (RegistryKey ks = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\ustp2x64\Enum", false))
                 if (ks != null)
                 {
                     object rv = ks.GetValue("Count");
@@ -2527,8 +2529,8 @@ namespace QUARORO.Scanner
             if (imagedetail.Format.Equals("Bmp"))
             {
                 // transform tiff to bmp using the .net classes
-                System.Drawing.Bitmap bmp   = TiffByteArrayToBmp(image);
-                image                       = BmpToByteArray(bmp);
+                using (System.Drawing.Bitmap bmp = TiffByteArrayToBmp(image))
+                    image                   = BmpToByteArray(bmp);
             }
 
             // ** setup response to workflow
@@ -2581,16 +2583,15 @@ namespace QUARORO.Scanner
         {
             _loggerWorker.Trace(TRACENAME + "TiffByteArrayToBmp()");
             System.Drawing.Bitmap image         = null;
-            using (var ms = new System.IO.MemoryStream(tiff))
+            // The stream is left open: a bitmap reads from its stream for as long as it lives.
+            var ms                              = new System.IO.MemoryStream(tiff);
+            image                               = new System.Drawing.Bitmap(ms);
+            System.Drawing.Imaging.ColorPalette colorpal = image.Palette;
+            if (colorpal.Entries.Length > 1)
             {
-                image                           = new System.Drawing.Bitmap(ms);
-                System.Drawing.Imaging.ColorPalette colorpal = image.Palette;
-                if (colorpal.Entries.Length > 1)
-                {
-                    colorpal.Entries[0]         = System.Drawing.Color.Black;
-                    colorpal.Entries[1]         = System.Drawing.Color.White;
-                    image.Palette               = colorpal;
-                }
+                colorpal.Entries[0]             = System.Drawing.Color.Black;
+                colorpal.Entries[1]             = System.Drawing.Color.White;
+                image.Palette                   = colorpal;
             }
             return image;
         }
