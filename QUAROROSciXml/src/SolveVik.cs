@@ -48,7 +48,7 @@ namespace QUARORO.Sci.Xml
             try
             {
                 // Text is encoded as UTF-8 bytes for the serializer.
-                using (var mem = StringToSteam(inobject))
+                using (var mem = StringToStream(inobject))
                 {
                     var serializer = new XmlSerializer(type);
                     return serializer.Deserialize(mem);
@@ -224,7 +224,7 @@ namespace QUARORO.Sci.Xml
             return sb.ToString();
         }
 
-        private static MemoryStream StringToSteam(string instring)
+        private static MemoryStream StringToStream(string instring)
         {
             // Stream starts at position 0 so deserialization reads from the start.
             return new MemoryStream(new UTF8Encoding().GetBytes(instring)) { Position = 0 };
