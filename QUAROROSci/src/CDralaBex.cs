@@ -77,8 +77,7 @@ namespace QUARORO.Sci
             // service claim therefore still leaves a backend stored, and later calls reach it
             // instead of returning "Not Claimed".
             _quaroroScanner = new ScannerService();
-            var scannerResponse = _quaroroScanner.ClaimScanner(userId, scannerType);
-            return scannerResponse;
+            return _quaroroScanner.ClaimScanner(userId, scannerType);
         }
         private string ClaimHttpScanner(string userid)
         {

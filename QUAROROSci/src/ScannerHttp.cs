@@ -21,8 +21,7 @@ namespace QUARORO.Sci
 
         public string GetSciVersion()
         {
-            var response = ((int)SciVersion.Major).ToString() + "." + ((int)SciVersion.Minor).ToString() + "." + ((int)SciVersion.Maintenance).ToString() + "." + ((int)SciVersion.Build).ToString();
-            return response;
+            return ((int)SciVersion.Major).ToString() + "." + ((int)SciVersion.Minor).ToString() + "." + ((int)SciVersion.Maintenance).ToString() + "." + ((int)SciVersion.Build).ToString();
         }
         
         public string ClaimScanner(string userid, ScannerType scannertype)

@@ -33,43 +33,37 @@ namespace QUARORO.Sci
             if (_norriTra == null) return "No Service";
             // Remoting exceptions are not caught from here on. They reach the COM caller, and
             // CDralaBex still releases its lock in finally.
-            var response = _norriTra.ReleaseScanner(userid);
-            return response;
+            return _norriTra.ReleaseScanner(userid);
         }
 
         public string GetState(string userid)
         {
             if (_norriTra == null) return "No Service";
-            var response = _norriTra.GetState(userid);
-            return response;
+            return _norriTra.GetState(userid);
         }
 
         public string GetOperationXml(string userid)
         {
             if (_norriTra == null) return "No Service";
-            var response = _norriTra.GetOperationXml(userid);
-            return response;
+            return _norriTra.GetOperationXml(userid);
         }
 
         public string GetScannerXml(string userid)
         {
             if (_norriTra == null) return "No Service";
-            var response = _norriTra.GetScannerXml(userid);
-            return response;
+            return _norriTra.GetScannerXml(userid);
         }
 
         public string GetResponseXml(string userid, bool wait)
         {
             if (_norriTra == null) return "No Service"; 
-            var response = _norriTra.GetResponseXml(userid, wait);
-            return response;
+            return _norriTra.GetResponseXml(userid, wait);
         }
 
         public string SetBaselineOperationXml(string userid, string baselineoperationxml)
         {
             if (_norriTra == null) return "No Service";
-            var response = _norriTra.SetBaselineOperationXml(userid, baselineoperationxml);
-            return response;
+            return _norriTra.SetBaselineOperationXml(userid, baselineoperationxml);
         }
  
         public string StartOperation(string userid, StartType cmdstarttype, string startoperationxml)
@@ -92,8 +86,7 @@ namespace QUARORO.Sci
 
         public string GetSciVersion()
         {
-            var response = ((int)SciVersion.Major).ToString() + "." + ((int)SciVersion.Minor).ToString() + "." + ((int)SciVersion.Maintenance).ToString() + "." + ((int)SciVersion.Build).ToString();
-            return response;
+            return ((int)SciVersion.Major).ToString() + "." + ((int)SciVersion.Minor).ToString() + "." + ((int)SciVersion.Maintenance).ToString() + "." + ((int)SciVersion.Build).ToString();
         }
         private bool SetupQuaroroScanner(string scanner)
         {
