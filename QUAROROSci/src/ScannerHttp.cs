@@ -84,7 +84,7 @@ namespace QUARORO.Sci
             return Uri.EscapeDataString(value ?? string.Empty);
         }
 
-        private string Post(string datadata)
+        private string Post(string formData)
         {
             string result = string.Empty;
             try
@@ -92,7 +92,7 @@ namespace QUARORO.Sci
                 var httpRequest = (HttpWebRequest)WebRequest.Create(_url);
                 // ASCII is enough because every field value is percent-escaped, so the body
                 // contains only ASCII characters.
-                var byteArray = Encoding.ASCII.GetBytes(datadata);
+                var byteArray = Encoding.ASCII.GetBytes(formData);
                 httpRequest.Method = "POST";
                 httpRequest.ContentType = "application/x-www-form-urlencoded";
                 httpRequest.ContentLength = byteArray.Length;
