@@ -87,12 +87,12 @@ namespace QUARORO.Sci
             // variable, host or host:port) where it is set, else a fixed address. The device still
             // receives the whole id, including the host part.
             var index = userid.IndexOf("@");
-            var ip = Environment.GetEnvironmentVariable("QUARORO_NETWORK_SCANNER") ?? "192.168.253.1";
+            var host = Environment.GetEnvironmentVariable("QUARORO_NETWORK_SCANNER") ?? "192.168.253.1";
             if (index > -1)
             {
-                ip = userid.Substring(index + 1);
+                host = userid.Substring(index + 1);
             }
-            _quaroroScanner = new ScannerHttp(ip);
+            _quaroroScanner = new ScannerHttp(host);
             var response = _quaroroScanner.ClaimScanner(userid, ScannerType.QuaroroNetworkScanner);
             // Clearing the backend means that after a failed network claim, later calls return
             // "Not Claimed".

@@ -13,10 +13,10 @@ namespace QUARORO.Sci
     {
         string _url = string.Empty;
 
-        public ScannerHttp(string ip)
+        public ScannerHttp(string host)
         {
-            // The ip string is inserted as given, so it may carry a port, e.g. "scanner01:8443".
-            _url = "https://" + ip + "/SCI/7.0/sci.esp";
+            // The host string is inserted as given, so it may carry a port, e.g. "scanner01:8443".
+            _url = "https://" + host + "/SCI/7.0/sci.esp";
         }
 
         public string GetSciVersion()
