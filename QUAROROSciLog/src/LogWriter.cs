@@ -391,8 +391,7 @@ namespace QUARORO.Sci.Log
                 // entries of 25600, 25600 and 8800.
                 while (message.Length > MaxMessageSize)
                 {
-                    string tempmsg = message.Substring(0, MaxMessageSize);
-                    _eventLog.WriteEntry(tempmsg, eventtype, eventid);
+                    _eventLog.WriteEntry(message.Substring(0, MaxMessageSize), eventtype, eventid);
                     message = message.Substring(MaxMessageSize);
                 }
                 // An empty message, or one whose length is an exact multiple of the chunk size,
