@@ -636,7 +636,7 @@ namespace QUARORO.Scanner
             }
             byte[] outdata = new byte[1];
             outdata[0] = 1;
-            RdmposReplyType scanreply = _scannerApi.ExecuteCommand((byte)21, outdata);     // RDMPOS_CMD_CLEARSTATUS
+            RdmposReplyType scanreply = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_CLEARSTATUS, outdata);
             if (scanreply != RdmposReplyType.RDMPOS_OK)
             {
                 throw new ScannerException("RDMPOS_CHSTAT_POWERUP: " + scanreply.ToString(), "Check scanner power and connection");
@@ -721,7 +721,7 @@ namespace QUARORO.Scanner
                 outdata.CopyTo(cmddata, 0);
                 cmddata[cmddata.Length - 1] = 0;
 
-                RdmposReplyType scanreply = _scannerApi.ExecuteCommand((byte)80, cmddata, ref indata);     // RDMPOS_CMD_GETCAPABILITIES
+                RdmposReplyType scanreply = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_GETCOMPCAPS, cmddata, ref indata);
                 if (scanreply == RdmposReplyType.RDMPOS_OK)
                 {
                     if (indata != null)
@@ -1115,7 +1115,7 @@ namespace QUARORO.Scanner
             indata[0]           = (byte)(((UInt16)cfgid) & 0x00ff);
             indata[1]           = (byte)((((UInt16)cfgid) & 0xff00)>>8);
             byte[] outdata      = null;
-            RdmposReplyType sr = _scannerApi.ExecuteCommand(0x40, indata, ref outdata);
+            RdmposReplyType sr = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_GETCONFIGURATION, indata, ref outdata);
             return outdata;
         }
 
@@ -1614,7 +1614,7 @@ namespace QUARORO.Scanner
             indata[1]               = 125;
             indata[2]               = (byte)offset;
             indata[3]               = (byte)length;
-            RdmposReplyType result  = _scannerApi.ExecuteCommand((byte)65, indata);         // RDMPOS_CMD_SETCONFIGURATION
+            RdmposReplyType result  = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_SETCONFIGURATION, indata);
             _loggerWorker.Trace(TRACENAME + "SetFrankRegion(Offset:" + offset.ToString() + ", Length(" + length.ToString() + ") " + ((result == RdmposReplyType.RDMPOS_OK) ? "SUCCESS" : "FAILED"));
             return result == RdmposReplyType.RDMPOS_OK;
         }
@@ -1625,7 +1625,7 @@ namespace QUARORO.Scanner
             indata[0]               = 42;
             indata[1]               = 93;
             indata[2]               = (byte)micrfont;
-            RdmposReplyType result  = _scannerApi.ExecuteCommand((byte)65, indata);         // RDMPOS_CMD_SETCONFIGURATION
+            RdmposReplyType result  = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_SETCONFIGURATION, indata);
             _loggerWorker.Trace(TRACENAME + "SetMicrFont(MicrFontType: " + micrfont.ToString() + ") " + ((result == RdmposReplyType.RDMPOS_OK) ? "SUCCESS" : "FAILED"));
             return result == RdmposReplyType.RDMPOS_OK;
         }
@@ -1639,7 +1639,7 @@ namespace QUARORO.Scanner
             indata[2]               = (byte)(temp & 0x00ff);
             temp >>= 8;
             indata[3]               = (byte)(temp & 0x00ff);
-            RdmposReplyType result  = _scannerApi.ExecuteCommand((byte)65, indata);         // RDMPOS_CMD_SETCONFIGURATION
+            RdmposReplyType result  = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_SETCONFIGURATION, indata);
             _loggerWorker.Trace(TRACENAME + "SetTiffEndian(Endian: " + tiffendian.ToString() + ") " + ((result == RdmposReplyType.RDMPOS_OK) ? "SUCCESS" : "FAILED"));
             return result == RdmposReplyType.RDMPOS_OK;
         }
@@ -1655,7 +1655,7 @@ namespace QUARORO.Scanner
             indata[1] = 207;
             indata[2] = 4;
             indata[3] = 1;
-            RdmposReplyType result = _scannerApi.ExecuteCommand((byte)65, indata);          // RDMPOS_CMD_SETCONFIGURATION
+            RdmposReplyType result = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_SETCONFIGURATION, indata);
             _loggerWorker.Trace(TRACENAME + "SetMicrAssist(assist: OCRSOURCE_UNRECOG + UNRECOG_USEOCR) " + ((result == RdmposReplyType.RDMPOS_OK) ? "SUCCESS" : "FAILED"));
             return result == RdmposReplyType.RDMPOS_OK;
         }
@@ -1757,7 +1757,7 @@ namespace QUARORO.Scanner
             // Only the bytes actually filled are sent, so the command length equals index.
             byte[] outdata                          = new byte[index];
             System.Buffer.BlockCopy(indata, 0, outdata, 0, outdata.Length);
-            RdmposReplyType result                  = _scannerApi.ExecuteCommand((byte)65, outdata);     // RDMPOS_CMD_SETCONFIGURATION
+            RdmposReplyType result                  = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_SETCONFIGURATION, outdata);
             _loggerWorker.Trace(TRACENAME + "SetCaptureMode(" + modemessage + ") " + ((result == RdmposReplyType.RDMPOS_OK) ? "SUCCESS" : "FAILED"));
             return result == RdmposReplyType.RDMPOS_OK;
         }
@@ -1929,7 +1929,7 @@ namespace QUARORO.Scanner
                 {
                     byte[] outdata = new byte[1];
                     outdata[0] = 2;
-                    scanreply = _scannerApi.ExecuteCommand((byte)21, outdata);             // RDMPOS_CMD_CLEARSTATUS
+                    scanreply = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_CLEARSTATUS, outdata);
                     if (scanreply != RdmposReplyType.RDMPOS_OK)
                     {
                         throw new ScannerException("RDMPOS_CMD_CLEARSTATUS: " + scanreply.ToString(), "Check scanner power and connection");
@@ -2032,7 +2032,7 @@ namespace QUARORO.Scanner
             byte[] outdata      = new byte[1];
             byte[] indata       = null;
             outdata[0]          = (byte)module;
-            RdmposReplyType sr  = _scannerApi.ExecuteCommand((byte)72, outdata, ref indata);     // RDMPOS_CMD_GETERRORDETAILS
+            RdmposReplyType sr  = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_GETERRORDETAILS, outdata, ref indata);
             if (sr == RdmposReplyType.RDMPOS_OK)
             {
                 if (indata != null)
@@ -2065,7 +2065,7 @@ namespace QUARORO.Scanner
             {
                 outdata                     = new byte[1];
                 outdata[0]                      = (byte)RdmposEjectType.RDMPOS_EJECT_FORCE;
-                scanreply                       = _scannerApi.ExecuteCommand((byte)78, outdata);     // RDMPOS_CMD_EJECT
+                scanreply                       = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_EJECT, outdata);
                 if (scanreply != RdmposReplyType.RDMPOS_OK)
                 {
                     throw new ScannerException("RDMPOS_CMD_EJECT:" + scanreply.ToString(), "Check scanner power and connection");
@@ -2101,7 +2101,7 @@ namespace QUARORO.Scanner
                 {
                     outdata[0]                  = (byte)RdmposEjectType.RDMPOS_EJECT_EXIT;
                 }
-                scanreply               = _scannerApi.ExecuteCommand((byte)78, outdata);         // RDMPOS_CMD_EJECT
+                scanreply               = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_EJECT, outdata);
                 if (scanreply != RdmposReplyType.RDMPOS_OK)
                 {
                     throw new ScannerException("RDMPOS_CMD_EJECT:" + scanreply.ToString(), "Check scanner power and connection");
@@ -2164,7 +2164,7 @@ namespace QUARORO.Scanner
             _loggerWorker.Trace(TRACENAME + "BeginMsrSwipe");
             byte[] outdata          = new byte[1];
             outdata[0]              = 5;
-            RdmposReplyType scanreply       = _scannerApi.ExecuteCommand((byte)21, outdata);    // RDMPOS_CMD_CLEARSTATUS
+            RdmposReplyType scanreply       = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_CLEARSTATUS, outdata);
             if (scanreply != RdmposReplyType.RDMPOS_OK)
             {
                 throw new ScannerException("RDMPOS_CMD_CLEARSTATUS: " + scanreply.ToString(), "Check scanner power and connection");
@@ -2283,7 +2283,7 @@ namespace QUARORO.Scanner
         {
             byte[] outdata       = new byte[1];
             outdata[0] = 4;
-            RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)20, outdata);         // RDMPOS_CMD_SETSTATUS
+            RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_SETSTATUS, outdata);
             _loggerWorker.Trace(TRACENAME + "SetDone() " + result.ToString());
         }
 
@@ -2291,7 +2291,7 @@ namespace QUARORO.Scanner
         {
             byte[] outdata      = new byte[1];
             outdata[0]          = 4;
-            RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)21, outdata);         // RDMPOS_CMD_CLEARSTATUS
+            RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_CLEARSTATUS, outdata);
             _loggerWorker.Trace(TRACENAME + "ClearDone() " + result.ToString());
         }
 
@@ -2306,13 +2306,13 @@ namespace QUARORO.Scanner
             if (IsStatusBitSet(DeviceStatusType.MicrProcessingComplete) || IsStatusBitSet(DeviceStatusType.ImageCaptureComplete) || IsStatusBitSet(DeviceStatusType.OcrProcessingComplete) || IsStatusBitSet(DeviceStatusType.ImageProcessingComplete))
             {
                 outdata[0]      = 3;
-                RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)21, outdata);     // RDMPOS_CMD_CLEARSTATUS
+                RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_CLEARSTATUS, outdata);
                 _loggerWorker.Trace(TRACENAME + "Purge() " + result.ToString());
             }
             if (IsStatusBitSet(DeviceStatusType.MsrProcessingComplete))
             {
                 outdata[0]      = 5;
-                RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)21, outdata);     // RDMPOS_CMD_CLEARSTATUS
+                RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_CLEARSTATUS, outdata);
                 _loggerWorker.Trace(TRACENAME + "PurgeMsr() " + result.ToString());
             }
         }
@@ -2347,7 +2347,7 @@ namespace QUARORO.Scanner
         private RdmposReplyType GetStatus()
         {
             byte[] indata               = null;
-            RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)34, null, ref indata);   // RDMPOS_CMD_GETSTATUS
+            RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_GETSTATUS, null, ref indata);
             if (result != RdmposReplyType.RDMPOS_OK)
             {
                 return result;
@@ -2388,7 +2388,7 @@ namespace QUARORO.Scanner
             _loggerWorker.Trace(TRACENAME + "ForceEject");
             byte[] outdata      = new byte[1];
             outdata[0]          = (byte)RdmposEjectType.RDMPOS_EJECT_FORCE;
-            RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)78, outdata);         // RDMPOS_CMD_EJECT
+            RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_EJECT, outdata);
             if (result != RdmposReplyType.RDMPOS_OK)
             {
                 throw new ScannerException("ForceEject: " + result.ToString(), "Clear the track of paper");
@@ -2848,7 +2848,7 @@ namespace QUARORO.Scanner
             byte[] indata               = null;
             outdata[0]                  = (byte)((track == 1) ? 1 : ((track == 2) ? 2 : 4));
             outdata[1]                  = 17;
-            RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)89, outdata, ref indata);     // RDMPOS_CMD_DEBUG
+            RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_GETMSRDATA, outdata, ref indata);
             if (result == RdmposReplyType.RDMPOS_OK)
             {
                 if (indata != null)
