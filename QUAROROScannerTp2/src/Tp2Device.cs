@@ -635,7 +635,7 @@ namespace QUARORO.Scanner
                 return;
             }
             byte[] outdata = new byte[1];
-            outdata[0] = 1;
+            outdata[0] = (byte)RdmposStat.RDMPOS_CHSTAT_POWERUP;
             RdmposReplyType scanreply = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_CLEARSTATUS, outdata);
             if (scanreply != RdmposReplyType.RDMPOS_OK)
             {
@@ -1928,7 +1928,7 @@ namespace QUARORO.Scanner
                 if (!IsStatusBitSet(DeviceStatusType.Inprogress))
                 {
                     byte[] outdata = new byte[1];
-                    outdata[0] = 2;
+                    outdata[0] = (byte)RdmposStat.RDMPOS_CHSTAT_STANDBY;
                     scanreply = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_CLEARSTATUS, outdata);
                     if (scanreply != RdmposReplyType.RDMPOS_OK)
                     {
@@ -2163,7 +2163,7 @@ namespace QUARORO.Scanner
         {
             _loggerWorker.Trace(TRACENAME + "BeginMsrSwipe");
             byte[] outdata          = new byte[1];
-            outdata[0]              = 5;
+            outdata[0]              = (byte)RdmposStat.RDMPOS_CHSTAT_PURGEMSR;
             RdmposReplyType scanreply       = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_CLEARSTATUS, outdata);
             if (scanreply != RdmposReplyType.RDMPOS_OK)
             {
@@ -2282,7 +2282,7 @@ namespace QUARORO.Scanner
         private void SetDone()
         {
             byte[] outdata       = new byte[1];
-            outdata[0] = 4;
+            outdata[0] = (byte)RdmposStat.RDMPOS_CHSTAT_DONE;
             RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_SETSTATUS, outdata);
             _loggerWorker.Trace(TRACENAME + "SetDone() " + result.ToString());
         }
@@ -2290,28 +2290,27 @@ namespace QUARORO.Scanner
         private void ClearDone()
         {
             byte[] outdata      = new byte[1];
-            outdata[0]          = 4;
+            outdata[0]          = (byte)RdmposStat.RDMPOS_CHSTAT_DONE;
             RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_CLEARSTATUS, outdata);
             _loggerWorker.Trace(TRACENAME + "ClearDone() " + result.ToString());
         }
 
         /// <summary>
         /// Clears image, MICR and OCR results if any of their completion bits is set, then clears
-        /// MSR results separately. The 3 and 5 arguments are the same values used with CLEARSTATUS
-        /// elsewhere for those groups.
+        /// MSR results separately.
         /// </summary>
         private void Purge()
         {
             byte[] outdata      = new byte[1];
             if (IsStatusBitSet(DeviceStatusType.MicrProcessingComplete) || IsStatusBitSet(DeviceStatusType.ImageCaptureComplete) || IsStatusBitSet(DeviceStatusType.OcrProcessingComplete) || IsStatusBitSet(DeviceStatusType.ImageProcessingComplete))
             {
-                outdata[0]      = 3;
+                outdata[0]      = (byte)RdmposStat.RDMPOS_CHSTAT_PURGE;
                 RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_CLEARSTATUS, outdata);
                 _loggerWorker.Trace(TRACENAME + "Purge() " + result.ToString());
             }
             if (IsStatusBitSet(DeviceStatusType.MsrProcessingComplete))
             {
-                outdata[0]      = 5;
+                outdata[0]      = (byte)RdmposStat.RDMPOS_CHSTAT_PURGEMSR;
                 RdmposReplyType result      = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_CLEARSTATUS, outdata);
                 _loggerWorker.Trace(TRACENAME + "PurgeMsr() " + result.ToString());
             }
