@@ -805,8 +805,8 @@ namespace QUARORO.Scanner
             {
                 if (indata.Length > 1)
                 {
-                    _deviceConfiguration.FrankRegionOffset      = (indata[0]!=0xff)?(int)indata[0]:10;
-                    _deviceConfiguration.FrankRegionLength      = (indata[1]!=0xff)?(int)indata[1]:30;
+                    _deviceConfiguration.FrankRegionOffset      = (indata[0]!=0xff)?indata[0]:10;
+                    _deviceConfiguration.FrankRegionLength      = (indata[1]!=0xff)?indata[1]:30;
                 }
             }
             _loggerWorker.Trace(TRACENAME + "LoadFrankRegion - [FrankRegionOffset: " + _deviceConfiguration.FrankRegionOffset.ToString() + "] [FrankRegionLength: " + _deviceConfiguration.FrankRegionLength.ToString() + "]");
@@ -1612,8 +1612,8 @@ namespace QUARORO.Scanner
             byte[] indata   = new byte[4];
             indata[0]               = 40;
             indata[1]               = 125;
-            indata[2]               = (byte)offset;
-            indata[3]               = (byte)length;
+            indata[2]               = offset;
+            indata[3]               = length;
             RdmposReplyType result  = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_SETCONFIGURATION, indata);
             _loggerWorker.Trace(TRACENAME + "SetFrankRegion(Offset:" + offset.ToString() + ", Length(" + length.ToString() + ") " + ((result == RdmposReplyType.RDMPOS_OK) ? "SUCCESS" : "FAILED"));
             return result == RdmposReplyType.RDMPOS_OK;
@@ -1775,7 +1775,7 @@ namespace QUARORO.Scanner
             CfgCaptureMode captureMode              = new CfgCaptureMode();
             captureMode.CaptureMode                 = CfgCaptureMode.CfgCaptureModeType.SubCmd;
             captureMode.SideSelect.Exists           = true;
-            captureMode.SideSelect.Cmd              = (CfgCaptureMode.CfgSubCmdSideSelectType)((startoperationdetail.Image.Surfaces.Equals("Both")) ? CfgCaptureMode.CfgSubCmdSideSelectType.TwoSided : CfgCaptureMode.CfgSubCmdSideSelectType.OneSided);
+            captureMode.SideSelect.Cmd              = (startoperationdetail.Image.Surfaces.Equals("Both")) ? CfgCaptureMode.CfgSubCmdSideSelectType.TwoSided : CfgCaptureMode.CfgSubCmdSideSelectType.OneSided;
             captureMode.MicrOff.Exists              = !(startoperationdetail.Micr.Enabled);
             // Rebuilt on every setup. WaitForItemComplete loads OCR data for exactly these zone
             // ids after each scan.
@@ -2031,7 +2031,7 @@ namespace QUARORO.Scanner
             int details         = 0;
             byte[] outdata      = new byte[1];
             byte[] indata       = null;
-            outdata[0]          = (byte)module;
+            outdata[0]          = module;
             RdmposReplyType sr  = _scannerApi.ExecuteCommand((byte)RdmposCmdType.RDMPOS_CMD_GETERRORDETAILS, outdata, ref indata);
             if (sr == RdmposReplyType.RDMPOS_OK)
             {
@@ -2250,7 +2250,7 @@ namespace QUARORO.Scanner
 
         private bool IsStatusBitSet(DeviceStatusType status)
         {
-            return (((UInt32)_scannerScanStatus & ((UInt32)status)) > 0);
+            return ((_scannerScanStatus & ((UInt32)status)) > 0);
         }
 
         /// <summary>
@@ -2854,7 +2854,7 @@ namespace QUARORO.Scanner
                 {
                     if (indata.Length > 2)
                     {
-                        rawdata             = new byte[(int)indata[2]];
+                        rawdata             = new byte[indata[2]];
                         for (int index = 0; index < rawdata.Length; index++)
                         {
                             rawdata[index]  = indata[index + 3];
