@@ -107,7 +107,7 @@ namespace QUARORO.Scanner
             {
                 // The native call returns 0 when the device answers. The native trace is fetched
                 // only when it does not.
-                if ((ret = TP2_IsAlive()) == 0)
+                if ((ret = TP2_IsAlive()) == TP2SUCCESS)
                 {                    
                     return true;
                 }
@@ -122,7 +122,7 @@ namespace QUARORO.Scanner
             }
             finally
             {
-                if (ret != 0)
+                if (ret != TP2SUCCESS)
                 {
                     TraceTp2Device("TP2_IsAlive");
                 }
@@ -340,7 +340,7 @@ namespace QUARORO.Scanner
             if (ret == TP2VIRTUALENDORSEMENTFAILURE)
             {
                 virtualendorsementfailure = true;
-                ret = 0;
+                ret = TP2SUCCESS;
             }
 
             return (ret == TP2SUCCESS);
