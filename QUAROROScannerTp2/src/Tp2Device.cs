@@ -701,7 +701,7 @@ namespace QUARORO.Scanner
             _deviceCaps.Add(LoadDevCap(DevCapType.Service));            // 18
             _deviceCaps.Add(LoadDevCap(DevCapType.SheetDetect));        // 19
             _deviceCaps.Add(LoadDevCap(DevCapType.Usb));                // 20
-            _deviceCaps.Add(LoadDevCap(DevCapType.Wiper));              // 22
+            _deviceCaps.Add(LoadDevCap(DevCapType.Wiper));              // 21
         }
 
         /// <summary>
@@ -1199,7 +1199,7 @@ namespace QUARORO.Scanner
                     }
                 }
             }
-            // Only these three start types carry a capture mode. ScanUntilEnd and the other types
+            // Only these three start types carry a capture mode. ScanIdCard and the other types
             // keep whatever mode is already set.
             if (startoperationdetail.StartType.Equals("ScanSingleItem") || startoperationdetail.StartType.Equals("ScanBatchItems") || startoperationdetail.StartType.Equals("ScanDecisionItem"))
             {
