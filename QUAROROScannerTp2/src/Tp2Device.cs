@@ -2500,10 +2500,10 @@ namespace QUARORO.Scanner
                 {
                     osImageSetup.VirtualEndorsement.Enabled        = true;
                     osImageSetup.VirtualEndorsement.Orientation    = metadatadetail.VirtualEndorsement.Orientation;
-                    EndorsementEdgeType rfedge                  = (EndorsementEdgeType)Enum.Parse(typeof(EndorsementEdgeType), metadatadetail.VirtualEndorsement.ReferenceEdge);
-                    osImageSetup.VirtualEndorsement.ReferenceEdge  = (int)rfedge;
-                    EndorsementType tpedge                      = (EndorsementType)Enum.Parse(typeof(EndorsementType), metadatadetail.VirtualEndorsement.Type);
-                    osImageSetup.VirtualEndorsement.Type           = (int)tpedge;
+                    EndorsementEdgeType edgetype                = (EndorsementEdgeType)Enum.Parse(typeof(EndorsementEdgeType), metadatadetail.VirtualEndorsement.ReferenceEdge);
+                    osImageSetup.VirtualEndorsement.ReferenceEdge  = (int)edgetype;
+                    EndorsementType endorsementtype             = (EndorsementType)Enum.Parse(typeof(EndorsementType), metadatadetail.VirtualEndorsement.Type);
+                    osImageSetup.VirtualEndorsement.Type           = (int)endorsementtype;
                     osImageSetup.VirtualEndorsement.XLength        = metadatadetail.VirtualEndorsement.XLength;
                     osImageSetup.VirtualEndorsement.XOffset        = metadatadetail.VirtualEndorsement.XOffset;
                     osImageSetup.VirtualEndorsement.YLength        = metadatadetail.VirtualEndorsement.YLength;
