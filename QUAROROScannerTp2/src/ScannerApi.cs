@@ -166,7 +166,7 @@ namespace QUARORO.Scanner
 
                 // ret is still 0 here only if the call threw before assigning it. Forcing a
                 // failure code keeps the method from returning true.
-                if (ret == 0)
+                if (ret == TP2SUCCESS)
                     ret = ECSCANNEREXCEPTION;
             }
             finally
@@ -195,7 +195,7 @@ namespace QUARORO.Scanner
                 _loggerWorker.Trace(TRACENAME + "TP2_LoadItemBuffers" + 
                     " - ret[" + ret.ToString() + "] EXCEPTION - " + e.Message);
 
-                if (ret == 0)
+                if (ret == TP2SUCCESS)
                     ret = ECSCANNEREXCEPTION;
             }
             finally
@@ -252,7 +252,7 @@ namespace QUARORO.Scanner
                 _loggerWorker.Trace(TRACENAME + "TP2_LoadOmniZone" + 
                     " - ret[" + ret.ToString() + "] EXCEPTION - " + e.Message);
 
-                if (ret == 0)
+                if (ret == TP2SUCCESS)
                     ret = ECSCANNEREXCEPTION;
             }
             finally
@@ -283,7 +283,7 @@ namespace QUARORO.Scanner
                 _loggerWorker.Trace(TRACENAME + "TP2_GetCodeline" + 
                     " - ret[" + ret.ToString() + "] EXCEPTION - " + e.Message);
 
-                if (ret == 0)
+                if (ret == TP2SUCCESS)
                     ret = ECSCANNEREXCEPTION;
             }
             finally
@@ -320,7 +320,7 @@ namespace QUARORO.Scanner
                 _loggerWorker.Trace(TRACENAME + "TP2_GetImage" + 
                     " - ret[" + ret.ToString() + "] EXCEPTION - " + e.Message);
 
-                if (ret == 0)
+                if (ret == TP2SUCCESS)
                     ret = ECSCANNEREXCEPTION;
             }
             finally
@@ -368,7 +368,7 @@ namespace QUARORO.Scanner
                 _loggerWorker.Trace(TRACENAME + "TP2_GetOcr" + 
                     " - ret[" + ret.ToString() + "] EXCEPTION - " + e.Message);
 
-                if (ret == 0)
+                if (ret == TP2SUCCESS)
                     ret = ECSCANNEREXCEPTION;
             }
             finally
@@ -402,7 +402,7 @@ namespace QUARORO.Scanner
                 _loggerWorker.Trace(TRACENAME + "TP2_GetMsrDecode" +
                     " - ret[" + ret.ToString() + "] EXCEPTION - " + e.Message);
 
-                if (ret == 0)
+                if (ret == TP2SUCCESS)
                     ret = ECSCANNEREXCEPTION;
             }
             finally
