@@ -662,25 +662,25 @@ namespace QUARORO.Scanner
         {
             switch (replycode)
             {
-                case 16:
+                case (int)RdmposReplyType.RDMPOS_OK:
                     return RdmposReplyType.RDMPOS_OK;
 
-                case 209:
+                case (int)RdmposReplyType.RDMPOS_REPLYERR_NOCMD:
                     return RdmposReplyType.RDMPOS_REPLYERR_NOCMD;
 
-                case 211:
+                case (int)RdmposReplyType.RDMPOS_REPLYERR_UNAVAILABLE:
                     return RdmposReplyType.RDMPOS_REPLYERR_UNAVAILABLE;
 
-                case 212:
+                case (int)RdmposReplyType.RDMPOS_REPLYERR_TIMEOUT:
                     return RdmposReplyType.RDMPOS_REPLYERR_TIMEOUT;
 
-                case 220:
+                case (int)RdmposReplyType.RDMPOS_REPLYERR_CFG:
                     return RdmposReplyType.RDMPOS_REPLYERR_CFG;
 
-                case 221:
+                case (int)RdmposReplyType.RDMPOS_REPLYERR_OUTOFRANGE:
                     return RdmposReplyType.RDMPOS_REPLYERR_OUTOFRANGE;
 
-                case 223:
+                case (int)RdmposReplyType.RDMPOS_REPLYERR_UNDEFINED_CMD:
                     return RdmposReplyType.RDMPOS_REPLYERR_UNDEFINED_CMD;
 
                 default:
