@@ -2449,75 +2449,75 @@ namespace QUARORO.Scanner
         private ImageData GetImageData(ImageDetail imagedetail, string surface, MetaDataDetail metadatadetail, string imagefilename)
         {
             _loggerWorker.Trace(TRACENAME + "GetImageData(" + surface + ", " + imagedetail.Format + ")");
-            ImageDataParams osImageSetup        = new ImageDataParams();
+            ImageDataParams imagedataparams     = new ImageDataParams();
             ImageSurfaceType surfaceid          = (ImageSurfaceType)Enum.Parse(typeof(ImageSurfaceType), surface);
-            osImageSetup.Surface                    = (UInt32)surfaceid;
-            osImageSetup.IsCardScan                 = false;
+            imagedataparams.Surface                 = (UInt32)surfaceid;
+            imagedataparams.IsCardScan              = false;
             ImageColorType color                    = (ImageColorType)Enum.Parse(typeof(ImageColorType), imagedetail.Color);
-            osImageSetup.Color                      = (UInt32)color;
-            osImageSetup.IsCompressed               = imagedetail.Compressed;
+            imagedataparams.Color                   = (UInt32)color;
+            imagedataparams.IsCompressed            = imagedetail.Compressed;
             // Reads the "Rcp" entry that LoadCapVersions fills from the last status read.
-            osImageSetup.Firmware                   = SolveVik.GetVersionByName("Rcp", _scannerDetail.Versions);
-            osImageSetup.IsIntel                    = imagedetail.Endian.Equals("Little");
-            osImageSetup.IsIqa                      = imagedetail.IqaEnabled;
-            osImageSetup.Resolution                 = (UInt32)imagedetail.Resolution;
-            osImageSetup.ThresholdId                = 0;
-            osImageSetup.JpegConstraints            = new JpegConstraints();
+            imagedataparams.Firmware                = SolveVik.GetVersionByName("Rcp", _scannerDetail.Versions);
+            imagedataparams.IsIntel                 = imagedetail.Endian.Equals("Little");
+            imagedataparams.IsIqa                   = imagedetail.IqaEnabled;
+            imagedataparams.Resolution              = (UInt32)imagedetail.Resolution;
+            imagedataparams.ThresholdId             = 0;
+            imagedataparams.JpegConstraints         = new JpegConstraints();
             // Any surface other than "Front" uses the back JPEG constraints.
             JpegDetail jpegdetail                   = (surface.Equals("Front")) ? imagedetail.JpegConstraintsFront : imagedetail.JpegConstraintsBack;
             if (jpegdetail != null)
             {
-                osImageSetup.JpegConstraints.Enabled            = jpegdetail.Enabled;
+                imagedataparams.JpegConstraints.Enabled         = jpegdetail.Enabled;
                 if (jpegdetail.Enabled)
                 {
-                    osImageSetup.JpegConstraints.Quality            = (UInt32)jpegdetail.Quality;
-                    osImageSetup.JpegConstraints.QualityMax         = (UInt32)jpegdetail.QualityMax;
-                    osImageSetup.JpegConstraints.QualityMin         = (UInt32)jpegdetail.QualityMin;
-                    osImageSetup.JpegConstraints.SizeMax            = (UInt32)jpegdetail.SizeMax;
-                    osImageSetup.JpegConstraints.SizeMin            = (UInt32)jpegdetail.SizeMin;
+                    imagedataparams.JpegConstraints.Quality         = (UInt32)jpegdetail.Quality;
+                    imagedataparams.JpegConstraints.QualityMax      = (UInt32)jpegdetail.QualityMax;
+                    imagedataparams.JpegConstraints.QualityMin      = (UInt32)jpegdetail.QualityMin;
+                    imagedataparams.JpegConstraints.SizeMax         = (UInt32)jpegdetail.SizeMax;
+                    imagedataparams.JpegConstraints.SizeMin         = (UInt32)jpegdetail.SizeMin;
                 }
             }
             else
             {
-                osImageSetup.JpegConstraints.Enabled            = false;
+                imagedataparams.JpegConstraints.Enabled         = false;
             }
-            osImageSetup.Irn                        = metadatadetail.Irn;
-            osImageSetup.KeyedAmount                = metadatadetail.Amount;
-            osImageSetup.Merchant                   = metadatadetail.Merchant;
-            osImageSetup.MicrLine                   = metadatadetail.Micrline;
-            osImageSetup.OwnerCode                  = metadatadetail.Ownercode;
-            osImageSetup.VirtualEndorsement         = new VirtualEndorsement();
-            osImageSetup.VirtualEndorsement.Enabled = false;
+            imagedataparams.Irn                     = metadatadetail.Irn;
+            imagedataparams.KeyedAmount             = metadatadetail.Amount;
+            imagedataparams.Merchant                = metadatadetail.Merchant;
+            imagedataparams.MicrLine                = metadatadetail.Micrline;
+            imagedataparams.OwnerCode               = metadatadetail.Ownercode;
+            imagedataparams.VirtualEndorsement      = new VirtualEndorsement();
+            imagedataparams.VirtualEndorsement.Enabled = false;
             if (metadatadetail.VirtualEndorsement != null)
             {
                 // A blank Base64 payload does not stop an enabled endorsement. The Enabled check
                 // below still turns it on.
                 if (String.IsNullOrWhiteSpace(metadatadetail.VirtualEndorsement.Base64Data))
                 {
-                    osImageSetup.VirtualEndorsement.Enabled  = false;
+                    imagedataparams.VirtualEndorsement.Enabled  = false;
                 }
                 if (metadatadetail.VirtualEndorsement.Enabled)
                 {
-                    osImageSetup.VirtualEndorsement.Enabled        = true;
-                    osImageSetup.VirtualEndorsement.Orientation    = metadatadetail.VirtualEndorsement.Orientation;
+                    imagedataparams.VirtualEndorsement.Enabled       = true;
+                    imagedataparams.VirtualEndorsement.Orientation   = metadatadetail.VirtualEndorsement.Orientation;
                     EndorsementEdgeType edgetype                = (EndorsementEdgeType)Enum.Parse(typeof(EndorsementEdgeType), metadatadetail.VirtualEndorsement.ReferenceEdge);
-                    osImageSetup.VirtualEndorsement.ReferenceEdge  = (int)edgetype;
+                    imagedataparams.VirtualEndorsement.ReferenceEdge = (int)edgetype;
                     EndorsementType endorsementtype             = (EndorsementType)Enum.Parse(typeof(EndorsementType), metadatadetail.VirtualEndorsement.Type);
-                    osImageSetup.VirtualEndorsement.Type           = (int)endorsementtype;
-                    osImageSetup.VirtualEndorsement.XLength        = metadatadetail.VirtualEndorsement.XLength;
-                    osImageSetup.VirtualEndorsement.XOffset        = metadatadetail.VirtualEndorsement.XOffset;
-                    osImageSetup.VirtualEndorsement.YLength        = metadatadetail.VirtualEndorsement.YLength;
-                    osImageSetup.VirtualEndorsement.YOffset        = metadatadetail.VirtualEndorsement.YOffset;
-                    osImageSetup.VirtualEndorsement.Base64Data     = metadatadetail.VirtualEndorsement.Base64Data;
+                    imagedataparams.VirtualEndorsement.Type          = (int)endorsementtype;
+                    imagedataparams.VirtualEndorsement.XLength       = metadatadetail.VirtualEndorsement.XLength;
+                    imagedataparams.VirtualEndorsement.XOffset       = metadatadetail.VirtualEndorsement.XOffset;
+                    imagedataparams.VirtualEndorsement.YLength       = metadatadetail.VirtualEndorsement.YLength;
+                    imagedataparams.VirtualEndorsement.YOffset       = metadatadetail.VirtualEndorsement.YOffset;
+                    imagedataparams.VirtualEndorsement.Base64Data    = metadatadetail.VirtualEndorsement.Base64Data;
                 }
             }
-            osImageSetup.ScannerSerialNumber        = _deviceCaps[DevCapType.SerialNumber].Detail;
-            osImageSetup.OcrResults                 = _ocrZoneResults;
+            imagedataparams.ScannerSerialNumber     = _deviceCaps[DevCapType.SerialNumber].Detail;
+            imagedataparams.OcrResults              = _ocrZoneResults;
 
             // ** collect data from scanner api
             EC_IMAGEDATA imagedata;
             bool iscompressed                       = false;
-            if (!_scannerApi.GetImage(osImageSetup, out imagedata, ref iscompressed))
+            if (!_scannerApi.GetImage(imagedataparams, out imagedata, ref iscompressed))
             {
                 return null;
             }
