@@ -16,8 +16,7 @@ namespace QUARORO.Scanner
         #region Constants
 
         /// <summary>
-        /// Native calls return 0 on success; each wrapper compares against this literal 0 rather
-        /// than the constant.
+        /// Native calls return 0 on success.
         /// </summary>
         private const int SIMPLICITYSUCCESS = 0;
         /// <summary>
@@ -83,7 +82,7 @@ namespace QUARORO.Scanner
                 {
                     // The native trace is pulled only on failure, so the periodic healthy polls do
                     // not flood the log.
-                    if (status != 0)
+                    if (status != SIMPLICITYSUCCESS)
                     {
                         TraceSimDevice("SIM_IsAlive ret[" + status.ToString() + "]");
                     }
@@ -95,7 +94,7 @@ namespace QUARORO.Scanner
                 return false;
             }
 
-            return status == 0;
+            return status == SIMPLICITYSUCCESS;
         }
 
         internal void ShutDown()
@@ -111,7 +110,7 @@ namespace QUARORO.Scanner
                 }
                 finally
                 {
-                    if (status != 0)
+                    if (status != SIMPLICITYSUCCESS)
                     {
                         TraceSimDevice("SIM_ShutDown ret[" + status.ToString() + "]");
                     }
@@ -185,11 +184,11 @@ namespace QUARORO.Scanner
             catch (Exception ex)
             {
                 _loggerWorker.LogWarning(TRACENAME + "SIM_LoadFraudRcp " + fraudmoduleid.ToString() + " - ret[" + ret.ToString() + "]  EXCEPTION - " + ex.Message);
-                if (ret == 0)
+                if (ret == SIMPLICITYSUCCESS)
                     ret = ECXSCANNEREXCEPTION;
             }
 
-            return (ret == 0);
+            return (ret == SIMPLICITYSUCCESS);
         }
 
         internal string VersionToString(int version)
@@ -229,7 +228,7 @@ namespace QUARORO.Scanner
             catch (Exception ex)
             {
                 _loggerWorker.Trace(TRACENAME + "SIM_LoadItemBuffers - ret[" + ret.ToString() + "] EXCEPTION - " + ex.Message);
-                if (ret == 0)   // If we didn't already have a request failure return an exception error
+                if (ret == SIMPLICITYSUCCESS)   // If we didn't already have a request failure return an exception error
                     ret = ECXSCANNEREXCEPTION;
             }
             finally
@@ -239,7 +238,7 @@ namespace QUARORO.Scanner
 
             // The exception code is excluded because its bits do not stand for buffers and would
             // be misreported as buffer failures.
-            if (ret != 0 && ret != ECXSCANNEREXCEPTION)
+            if (ret != SIMPLICITYSUCCESS && ret != ECXSCANNEREXCEPTION)
             {
                 string buffers = string.Empty;
                 if ((ret & 0x01) > 0)
@@ -293,7 +292,7 @@ namespace QUARORO.Scanner
             catch (Exception ex)
             {
                 _loggerWorker.Trace(TRACENAME + "SIM_SetItemBuffer - ret[" + ret.ToString() + "] EXCEPTION - " + ex.Message);
-                if (ret == 0)   // If we didn't already have a request failure return an exception error
+                if (ret == SIMPLICITYSUCCESS)   // If we didn't already have a request failure return an exception error
                     ret = ECXSCANNEREXCEPTION;
             }
             finally
@@ -322,7 +321,7 @@ namespace QUARORO.Scanner
             catch (Exception ex)
             {
                 _loggerWorker.Trace(TRACENAME + "SIM_GetCodeline - ret[" + ret.ToString() + "] EXCEPTION - " + ex.Message);
-                if (ret == 0)   // If we didn't already have a request failure return an exception error
+                if (ret == SIMPLICITYSUCCESS)   // If we didn't already have a request failure return an exception error
                     ret = ECXSCANNEREXCEPTION;
             }
             finally
@@ -330,7 +329,7 @@ namespace QUARORO.Scanner
                 TraceSimDevice("SIM_GetCodeline ret[" + ret.ToString() + "]");
             }
 
-            return ret == 0;
+            return ret == SIMPLICITYSUCCESS;
         }
 
         internal bool GetImage(int scannerid, ImageDataParams imagedataparams, out ECX_IMAGEDATA ecximagedata, ref bool virtualendorsementfailure)
@@ -350,7 +349,7 @@ namespace QUARORO.Scanner
             catch (Exception ex)
             {
                 _loggerWorker.Trace(TRACENAME + "SIM_GetImage - ret[" + ret.ToString() + "] EXCEPTION - " + ex.Message);
-                if (ret == 0)   // If we didn't already have a request failure return an exception error
+                if (ret == SIMPLICITYSUCCESS)   // If we didn't already have a request failure return an exception error
                     ret = ECXSCANNEREXCEPTION;
 
             }
@@ -369,10 +368,10 @@ namespace QUARORO.Scanner
             if (ret == SIMPLICITYVIRTUALENDORSEMENTFAILURE)
             {
                 virtualendorsementfailure = true;
-                ret = 0;
+                ret = SIMPLICITYSUCCESS;
             }
             
-            return ret == 0;
+            return ret == SIMPLICITYSUCCESS;
         }
 
         internal bool GetOcr(int scannerid, int omnifont, ZoneDetail zonedetail, out ECX_OCR_ZONE ecxocrzone)
@@ -397,7 +396,7 @@ namespace QUARORO.Scanner
             catch (Exception ex)
             {
                 _loggerWorker.Trace(TRACENAME + "SIM_GetOcr - ret[" + ret.ToString() + "] EXCEPTION - " + ex.Message);
-                if (ret == 0)   // If we didn't already have a request failure return an exception error
+                if (ret == SIMPLICITYSUCCESS)   // If we didn't already have a request failure return an exception error
                     ret = ECXSCANNEREXCEPTION;
             }
             finally
@@ -405,7 +404,7 @@ namespace QUARORO.Scanner
                 TraceSimDevice("SIM_GetOcr ret[" + ret.ToString() + "]");
             }
 
-            return ret == 0;
+            return ret == SIMPLICITYSUCCESS;
         }
 
         internal bool GetEndorseBitmap(string endorsetext, bool bold, ref byte[] bitmap)
@@ -421,7 +420,7 @@ namespace QUARORO.Scanner
             catch (Exception ex)
             {
                 _loggerWorker.Trace(TRACENAME + "SIM_GetEndorseBitmap - ret[" + ret.ToString() + "] EXCEPTION - " + ex.Message);
-                if (ret == 0)   // If we didn't already have a request failure return an exception error
+                if (ret == SIMPLICITYSUCCESS)   // If we didn't already have a request failure return an exception error
                     ret = ECXSCANNEREXCEPTION;
             }
             finally
@@ -431,13 +430,13 @@ namespace QUARORO.Scanner
 
             // The bitmap is copied out only on success, because ecxbmp.Bmp is not read otherwise
             // and the caller's array is left unchanged.
-            if (ret == 0)
+            if (ret == SIMPLICITYSUCCESS)
             {
                 bitmap = new byte[ecxbmp.BmpSize];
                 Marshal.Copy(ecxbmp.Bmp, bitmap, 0, (int)ecxbmp.BmpSize);
             }
 
-            return ret == 0;
+            return ret == SIMPLICITYSUCCESS;
         }
 
         internal bool ValidateLicenseCode(byte licenseid, uint licensecode, string serialnumber)
