@@ -241,22 +241,22 @@ namespace QUARORO.Scanner
             if (ret != SIMPLICITYSUCCESS && ret != ECXSCANNEREXCEPTION)
             {
                 string buffers = string.Empty;
-                if ((ret & 0x01) > 0)
+                if ((ret & (int)DataBufferType.ImageFrontBuffer) > 0)
                     buffers += "[FrontImage]";
 
-                if ((ret & 0x02) > 0)
+                if ((ret & (int)DataBufferType.ImageBackBuffer) > 0)
                     buffers += "[BackImage]";
 
-                if ((ret & 0x04) > 0)
+                if ((ret & (int)DataBufferType.AuxImageFrontBuffer) > 0)
                     buffers += "[AuxFrontImage]";
 
-                if ((ret & 0x08) > 0)
+                if ((ret & (int)DataBufferType.AuxImageBackBuffer) > 0)
                     buffers += "[AuxBackImage]";
 
-                if ((ret & 0x10) > 0)
+                if ((ret & (int)DataBufferType.MicrBuffer) > 0)
                     buffers += "[Micr]";
 
-                if ((ret & 0x20) > 0)
+                if ((ret & (int)DataBufferType.ReferenceImageBuffer) > 0)
                     buffers += "[ReferenceImage]";
 
                 _loggerWorker.Trace(TRACENAME + "SIM_LoadItemBuffers failed [ret: " + ret.ToString() + "] buffer failures " + buffers);
@@ -739,28 +739,28 @@ namespace QUARORO.Scanner
         {
             switch (replycode)
             {
-                case 16:
+                case (int)RdmposReplyType.RDMPOS_OK:
             return RdmposReplyType.RDMPOS_OK;
-                case -7:
-                case -6:
+                case (int)AgentDllReplyType.RDMSIMAGENT_ERR_USB_RX_TIMEOUT:
+                case (int)AgentDllReplyType.RDMSIMAGENT_ERR_USB_TX_TIMEOUT:
             // Both -6 and -7 map to a communication error, and ExecuteCommand then skips copying
             // the reply.
             return RdmposReplyType.RDMCMD_REPLYERR_COMMUNICATION;
-                case 32:
+                case (int)RdmposReplyType.RDMCMD_REPLY_TIMEOUT:
             return RdmposReplyType.RDMCMD_REPLY_TIMEOUT;
-                case 209:
+                case (int)RdmposReplyType.RDMCMD_REPLYERR_INCOMPLETE:
             return RdmposReplyType.RDMCMD_REPLYERR_INCOMPLETE;
-                case 211:
+                case (int)RdmposReplyType.RDMCMD_REPLYERR_ID_IMAGING_NOT_AVAIL:
             return RdmposReplyType.RDMCMD_REPLYERR_ID_IMAGING_NOT_AVAIL;
-                case 210:
+                case (int)RdmposReplyType.RDMCMD_REPLYERR_INVALID_STATE:
             return RdmposReplyType.RDMCMD_REPLYERR_INVALID_STATE;
-                case 212:
+                case (int)RdmposReplyType.RDMCMD_REPLYERR_MSR_DATA_NOT_AVAIL:
             return RdmposReplyType.RDMCMD_REPLYERR_MSR_DATA_NOT_AVAIL;
-                case 221:
+                case (int)RdmposReplyType.RDMCMD_REPLYERR_INVALID_PARAMETER:
             return RdmposReplyType.RDMCMD_REPLYERR_INVALID_PARAMETER;   
-                case 223:
+                case (int)RdmposReplyType.RDMCMD_REPLYERR_UNDEFINED_CMD:
             return RdmposReplyType.RDMCMD_REPLYERR_UNDEFINED_CMD;
-                case 220:
+                case (int)RdmposReplyType.RDMCMD_REPLYERR_ERROR:
             return RdmposReplyType.RDMCMD_REPLYERR_ERROR;
                 default:
                     return RdmposReplyType.RDMCMD_REPLYERR_UNKNOWN;
