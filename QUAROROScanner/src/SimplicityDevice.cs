@@ -1411,7 +1411,7 @@ namespace QUARORO.Scanner
                 if (reply.Length > 1)
                 {
                     uint tiffendian = BitConverter.ToUInt16(reply, 0);
-                    _deviceConfiguration.ImageEndian = (tiffendian == 65459) ? CfgTiffEndianType.Big.ToString() : CfgTiffEndianType.Little.ToString();
+                    _deviceConfiguration.ImageEndian = (tiffendian == (uint)CfgTiffEndianType.Big) ? CfgTiffEndianType.Big.ToString() : CfgTiffEndianType.Little.ToString();
                 }
             }
 
@@ -1428,7 +1428,7 @@ namespace QUARORO.Scanner
                 {
                     if (reply[0] == 0xFF)
                     {
-                        reply[0] = 14;
+                        reply[0] = (byte)CfgMicrFontType.E13b;
                     }
                     _deviceConfiguration.MicrFont = ((CfgMicrFontType)reply[0]).ToString();
                 }
@@ -1845,7 +1845,7 @@ namespace QUARORO.Scanner
         private bool SetDoubleFeedLevel(byte level)
         {
             byte[] config = new byte[3];
-            config[0] = 0x2E;
+            config[0] = (byte)((ushort)RdmposCfgType.DoubleFeedLevel & 0xFF);
             config[1] = (byte)(((ushort)RdmposCfgType.DoubleFeedLevel & 0xFF00) >> 8);
             config[2] = level;
 
@@ -2500,7 +2500,7 @@ namespace QUARORO.Scanner
 
             byte[] reply = null;
 
-            RdmposReplyType response = ExecuteCommand(RdmposCmdType.RDMCMD_SCAN_STATUS_INDICATION.ToString(), 0x47, cmdmsg, ref reply, 0);
+            RdmposReplyType response = ExecuteCommand(RdmposCmdType.RDMCMD_SCAN_STATUS_INDICATION.ToString(), (byte)RdmposCmdType.RDMCMD_SCAN_STATUS_INDICATION, cmdmsg, ref reply, 0);
             if (response != RdmposReplyType.RDMPOS_OK)
             {
                 throw new ScannerException(RdmposCmdType.RDMCMD_SCAN_STATUS_INDICATION.ToString() + ": " + response.ToString(), "Reset scanner and try again");
@@ -2724,7 +2724,7 @@ namespace QUARORO.Scanner
             {
                 if (!_scannerApi.LoadFraudRcp(spectid))
                 {
-                    _loggerWorker.LogWarning("WORKER - SimplicityDevice - ActivateFraud - LoadFraudRcp " + spectid.ToString() + " failed");
+                    _loggerWorker.LogWarning(TRACENAME + "ActivateFraud - LoadFraudRcp " + spectid.ToString() + " failed");
                     _fraudActive = false;
                 }
             }
@@ -2944,7 +2944,7 @@ namespace QUARORO.Scanner
 
             if (!_scannerApi.LoadFraudRcp((byte)id))
             {
-                _loggerWorker.LogWarning("WORKER - SimplicityDevice - ResetK2Capture - LoadFraudRcp " + id.ToString() + " failed");
+                _loggerWorker.LogWarning(TRACENAME + "ResetK2Capture - LoadFraudRcp " + id.ToString() + " failed");
             }
 
             try { WaitForK2CaptureComplete(0, id); }
