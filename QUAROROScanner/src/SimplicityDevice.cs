@@ -480,13 +480,13 @@ namespace QUARORO.Scanner
                         break;
                     case Sci.StartType.ScanSingleItem:
                     case Sci.StartType.ScanBatchItems:
-                        K2CaptureType k2caputure = (K2CaptureType)Enum.Parse(typeof(K2CaptureType), _deviceConfiguration.K2Capture);
-                        if (k2caputure != K2CaptureType.None)
+                        K2CaptureType k2capture = (K2CaptureType)Enum.Parse(typeof(K2CaptureType), _deviceConfiguration.K2Capture);
+                        if (k2capture != K2CaptureType.None)
                         {
                             IsFraudLedTemperatureInRange();
 
                             foreach (byte spectid in _k2iqSpectId)
-                                BeginK2Capture(spectid, k2caputure, _deviceConfiguration.K2Data);
+                                BeginK2Capture(spectid, k2capture, _deviceConfiguration.K2Data);
                         }
                         PhysicalEndorsementDetail physicalendorsementdetail = ((details[0] != null) ? (PhysicalEndorsementDetail)details[0] : null);
                         BeginItemScan(false, false, physicalendorsementdetail, (int)details[1], (string)details[2]);
@@ -668,8 +668,8 @@ namespace QUARORO.Scanner
                 
                         //Recover Scan means fix it up based on _scannerScanState
                         RecoverScan();
-                        K2CaptureType k2caputure2 = (K2CaptureType)Enum.Parse(typeof(K2CaptureType), _deviceConfiguration.K2Capture);
-                        if (k2caputure2 != K2CaptureType.None)
+                        K2CaptureType k2capture = (K2CaptureType)Enum.Parse(typeof(K2CaptureType), _deviceConfiguration.K2Capture);
+                        if (k2capture != K2CaptureType.None)
                         {
                             foreach (byte spectid in _k2iqSpectId)
                                 RecoverK2Capture(spectid);
@@ -4005,11 +4005,11 @@ namespace QUARORO.Scanner
             if (!micrdetail.Enabled)
                 return micr;
 
-            MicrFontType lm_micrfonttype = (MicrFontType)Enum.Parse(typeof(MicrFontType), micrdetail.Font);
-            ScannerModelType lm_scannermodeltype = (ScannerModelType)Enum.Parse(typeof(ScannerModelType), _deviceCaps[DevCapType.Model].Detail);
+            MicrFontType micrfonttype = (MicrFontType)Enum.Parse(typeof(MicrFontType), micrdetail.Font);
+            ScannerModelType scannermodeltype = (ScannerModelType)Enum.Parse(typeof(ScannerModelType), _deviceCaps[DevCapType.Model].Detail);
 
             ECX_MICRDATA micrdata;
-            if (!_scannerApi.GetCodeline((int)lm_scannermodeltype, (int)lm_micrfonttype, out micrdata))
+            if (!_scannerApi.GetCodeline((int)scannermodeltype, (int)micrfonttype, out micrdata))
             {
                 _loggerWorker.Trace(TRACENAME + "GetMicrData failed");
                 if (micrdetail.BeepOnError)
@@ -4021,7 +4021,7 @@ namespace QUARORO.Scanner
             }
 
             micr = new MicrData();
-            if (lm_micrfonttype == MicrFontType.Raw)
+            if (micrfonttype == MicrFontType.Raw)
             {
                 if (micrdata.WaveformSize != 0)
                 {
@@ -4033,35 +4033,35 @@ namespace QUARORO.Scanner
                 {
                     _loggerWorker.Trace(TRACENAME + "GetMicrData - Get reference image");
                     
-                    ImageDataParams ldc_pTempParam = new ImageDataParams();
-                    ldc_pTempParam.Surface = (uint)ImageSurfaceType.Reference;
-                    ldc_pTempParam.IsCardScan = false;
-                    ldc_pTempParam.Color = (uint)ImageColorType.Bilevel;
-                    ldc_pTempParam.IsCompressed = false;
-                    ldc_pTempParam.Firmware = SolveVik.GetVersionByName("Rcp", _scannerDetail.Versions);
-                    ldc_pTempParam.IsIntel = true;
-                    ldc_pTempParam.IsIqa = false;
-                    ldc_pTempParam.Resolution = 120;
-                    ldc_pTempParam.Irn = string.Empty;
-                    ldc_pTempParam.VirtualEndorsement = new VirtualEndorsement();
-                    ldc_pTempParam.VirtualEndorsement.Enabled = false;
-                    ldc_pTempParam.JpegConstraints = new JpegConstraints();
-                    ldc_pTempParam.JpegConstraints.Enabled = false;
-                    ldc_pTempParam.ScannerSerialNumber = _deviceCaps[DevCapType.SerialNumber].Detail;
-                    ldc_pTempParam.ThresholdId = this._noisecleanerid;
-                    ldc_pTempParam.OcrResults = _ocrZoneResults;
+                    ImageDataParams referenceimageparams = new ImageDataParams();
+                    referenceimageparams.Surface = (uint)ImageSurfaceType.Reference;
+                    referenceimageparams.IsCardScan = false;
+                    referenceimageparams.Color = (uint)ImageColorType.Bilevel;
+                    referenceimageparams.IsCompressed = false;
+                    referenceimageparams.Firmware = SolveVik.GetVersionByName("Rcp", _scannerDetail.Versions);
+                    referenceimageparams.IsIntel = true;
+                    referenceimageparams.IsIqa = false;
+                    referenceimageparams.Resolution = 120;
+                    referenceimageparams.Irn = string.Empty;
+                    referenceimageparams.VirtualEndorsement = new VirtualEndorsement();
+                    referenceimageparams.VirtualEndorsement.Enabled = false;
+                    referenceimageparams.JpegConstraints = new JpegConstraints();
+                    referenceimageparams.JpegConstraints.Enabled = false;
+                    referenceimageparams.ScannerSerialNumber = _deviceCaps[DevCapType.SerialNumber].Detail;
+                    referenceimageparams.ThresholdId = this._noisecleanerid;
+                    referenceimageparams.OcrResults = _ocrZoneResults;
 
-                    ECX_IMAGEDATA ldc_pTemp;
+                    ECX_IMAGEDATA referenceimagedata;
                     bool iqaerrors = false;
-                    if (_scannerApi.GetImage((int)lm_scannermodeltype, ldc_pTempParam, out ldc_pTemp, ref iqaerrors))
+                    if (_scannerApi.GetImage((int)scannermodeltype, referenceimageparams, out referenceimagedata, ref iqaerrors))
                     {
                         
-                        ImageDetail ldc_pImageDetail= new ImageDetail();
-                        ldc_pImageDetail.BeepOnError=micrdetail.BeepOnError;
-                        ldc_pImageDetail.IqaEnabled=false;
-                        ldc_pImageDetail.Format="Tiff";
+                        ImageDetail referenceimagedetail= new ImageDetail();
+                        referenceimagedetail.BeepOnError=micrdetail.BeepOnError;
+                        referenceimagedetail.IqaEnabled=false;
+                        referenceimagedetail.Format="Tiff";
                         
-                        micr.ReferenceImage = NewImageData(ldc_pImageDetail, ldc_pTemp, imagefilename, "Reference", true);
+                        micr.ReferenceImage = NewImageData(referenceimagedetail, referenceimagedata, imagefilename, "Reference", true);
                     
                     }
                 }
@@ -4116,12 +4116,12 @@ namespace QUARORO.Scanner
 
             ImageDataParams imagedataparams = new ImageDataParams();
 
-            ImageSurfaceType lm_imagesurfacetype = (ImageSurfaceType)Enum.Parse(typeof(ImageSurfaceType), surface);
-            ImageColorType lm_imagecolortype = (ImageColorType)Enum.Parse(typeof(ImageColorType), imagedetail.Color);
+            ImageSurfaceType imagesurfacetype = (ImageSurfaceType)Enum.Parse(typeof(ImageSurfaceType), surface);
+            ImageColorType imagecolortype = (ImageColorType)Enum.Parse(typeof(ImageColorType), imagedetail.Color);
 
-            imagedataparams.Surface = (uint)lm_imagesurfacetype;
+            imagedataparams.Surface = (uint)imagesurfacetype;
             imagedataparams.IsCardScan = _scannerIdCardScan;
-            imagedataparams.Color = (uint)lm_imagecolortype;
+            imagedataparams.Color = (uint)imagecolortype;
             imagedataparams.IsCompressed = imagedetail.Compressed;
             imagedataparams.Firmware = SolveVik.GetVersionByName("Rcp", _scannerDetail.Versions);
             imagedataparams.IsIntel = (imagedetail.Endian.Equals(CfgTiffEndianType.Little.ToString()));
@@ -4130,18 +4130,18 @@ namespace QUARORO.Scanner
             imagedataparams.ThresholdId = _noisecleanerid;
 
             imagedataparams.JpegConstraints = new JpegConstraints();
-            JpegDetail lm_jpegdetail = (surface.Equals(ImageSurfaceType.Front.ToString())) ?
+            JpegDetail jpegdetail = (surface.Equals(ImageSurfaceType.Front.ToString())) ?
                 imagedetail.JpegConstraintsFront : imagedetail.JpegConstraintsBack;
-            if (lm_jpegdetail != null)
+            if (jpegdetail != null)
             {
-                imagedataparams.JpegConstraints.Enabled = lm_jpegdetail.Enabled;
-                if (lm_jpegdetail.Enabled)
+                imagedataparams.JpegConstraints.Enabled = jpegdetail.Enabled;
+                if (jpegdetail.Enabled)
                 {
-                    imagedataparams.JpegConstraints.Quality = (uint)lm_jpegdetail.Quality;
-                    imagedataparams.JpegConstraints.QualityMax = (uint)lm_jpegdetail.QualityMax;
-                    imagedataparams.JpegConstraints.QualityMin = (uint)lm_jpegdetail.QualityMin;
-                    imagedataparams.JpegConstraints.SizeMax = (uint)lm_jpegdetail.SizeMax;
-                    imagedataparams.JpegConstraints.SizeMin = (uint)lm_jpegdetail.SizeMin;
+                    imagedataparams.JpegConstraints.Quality = (uint)jpegdetail.Quality;
+                    imagedataparams.JpegConstraints.QualityMax = (uint)jpegdetail.QualityMax;
+                    imagedataparams.JpegConstraints.QualityMin = (uint)jpegdetail.QualityMin;
+                    imagedataparams.JpegConstraints.SizeMax = (uint)jpegdetail.SizeMax;
+                    imagedataparams.JpegConstraints.SizeMin = (uint)jpegdetail.SizeMin;
                 }
             }
             else
@@ -4181,11 +4181,11 @@ namespace QUARORO.Scanner
             imagedataparams.ScannerSerialNumber = _deviceCaps[DevCapType.SerialNumber].Detail;
             imagedataparams.OcrResults = _ocrZoneResults;
 
-            ScannerModelType lm_scannermodeltype = (ScannerModelType)Enum.Parse(typeof(ScannerModelType), _deviceCaps[DevCapType.Model].Detail);
+            ScannerModelType scannermodeltype = (ScannerModelType)Enum.Parse(typeof(ScannerModelType), _deviceCaps[DevCapType.Model].Detail);
 
             ECX_IMAGEDATA imagedata;
             bool iqaerrors = false;
-            if (!_scannerApi.GetImage((int)lm_scannermodeltype, imagedataparams, out imagedata, ref iqaerrors))
+            if (!_scannerApi.GetImage((int)scannermodeltype, imagedataparams, out imagedata, ref iqaerrors))
             {
                 if (imagedetail.BeepOnError)
                 {
@@ -4376,11 +4376,11 @@ namespace QUARORO.Scanner
         {
             _loggerWorker.Trace(TRACENAME + "GetOcrZoneData");
 
-            OmniFontType lm_omnifonttype = (OmniFontType)Enum.Parse(typeof(OmniFontType), zonedetail.Font);
-            ScannerModelType lm_scannermodeltype = (ScannerModelType)Enum.Parse(typeof(ScannerModelType), _deviceCaps[DevCapType.Model].Detail);
+            OmniFontType omnifonttype = (OmniFontType)Enum.Parse(typeof(OmniFontType), zonedetail.Font);
+            ScannerModelType scannermodeltype = (ScannerModelType)Enum.Parse(typeof(ScannerModelType), _deviceCaps[DevCapType.Model].Detail);
 
             ECX_OCR_ZONE ocrdata;
-            if (!_scannerApi.GetOcr((int)lm_scannermodeltype, (int)lm_omnifonttype, zonedetail, out ocrdata))
+            if (!_scannerApi.GetOcr((int)scannermodeltype, (int)omnifonttype, zonedetail, out ocrdata))
             {
                 return null;
             }
@@ -4390,7 +4390,7 @@ namespace QUARORO.Scanner
             _ocrZoneResults[index].OptionsResults = ocrdata.OptionsResults;
             _ocrZoneResults[index].ResultsLength = ocrdata.ResultLength;
             _ocrZoneResults[index].Data = ocrdata.RecognitionResult;
-            _ocrZoneResults[index].OmniFont = (int)lm_omnifonttype;
+            _ocrZoneResults[index].OmniFont = (int)omnifonttype;
             _ocrZoneResults[index].Id = zonedetail.Id;
             _ocrZoneResults[index].Enabled = (zonedetail.Enabled && zonedetail.SaveToTiff);
 
