@@ -433,7 +433,7 @@ namespace QUARORO.Scanner
             if (ret == SIMPLICITYSUCCESS)
             {
                 bitmap = new byte[ecxbmp.BmpSize];
-                Marshal.Copy(ecxbmp.Bmp, bitmap, 0, (int)ecxbmp.BmpSize);
+                Marshal.Copy(ecxbmp.Bmp, bitmap, 0, ecxbmp.BmpSize);
             }
 
             return ret == SIMPLICITYSUCCESS;

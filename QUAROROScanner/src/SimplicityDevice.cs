@@ -1345,8 +1345,8 @@ namespace QUARORO.Scanner
             {
                 if (reply.Length > 1)
                 {
-                    _deviceConfiguration.DoubleFeedFactory = (int)reply[0];
-                    _deviceConfiguration.DoubleFeedLevel = (int)((reply[1] == 0xFF) ? reply[0] : reply[1]);
+                    _deviceConfiguration.DoubleFeedFactory = reply[0];
+                    _deviceConfiguration.DoubleFeedLevel = (reply[1] == 0xFF) ? reply[0] : reply[1];
                 }
             }
 
@@ -1363,8 +1363,8 @@ namespace QUARORO.Scanner
             {
                 if (reply.Length > 1)
                 {
-                    _deviceConfiguration.FrankRegionOffset = (reply[0] == 0xFF) ? 10 : (int)reply[0];
-                    _deviceConfiguration.FrankRegionLength = (reply[1] == 0xFF) ? 30 : (int)reply[1];
+                    _deviceConfiguration.FrankRegionOffset = (reply[0] == 0xFF) ? 10 : reply[0];
+                    _deviceConfiguration.FrankRegionLength = (reply[1] == 0xFF) ? 30 : reply[1];
                 }
             }
 
@@ -2790,7 +2790,7 @@ namespace QUARORO.Scanner
             if (!_fraudActive)
                 return;
 
-            int payloadsize = (int)((k2capturetype == K2CaptureType.PointUpdate) ? 26 : 2);
+            int payloadsize = (k2capturetype == K2CaptureType.PointUpdate) ? 26 : 2;
             byte[] cmdmsg = new byte[payloadsize];
 
             cmdmsg[0] = (byte)id;
@@ -3046,15 +3046,15 @@ namespace QUARORO.Scanner
 
                     tracemessage.Append(Environment.NewLine + "Fraud Results for Spectrometer " + i.ToString() + " - " + "_k2iqReply[" + i.ToString() + "].Length: " + _k2iqReply[i].Length.ToString());
 
-                    k2.Fraud[i].PeakSignal = (int)BitConverter.ToUInt16(_k2iqReply[i], 18);
+                    k2.Fraud[i].PeakSignal = BitConverter.ToUInt16(_k2iqReply[i], 18);
                     tracemessage.Append(Environment.NewLine + " - PeakSignal: " + k2.Fraud[i].PeakSignal.ToString());
 
-                    k2.Fraud[i].BoardId = (int)_k2iqReply[i][20];
+                    k2.Fraud[i].BoardId = _k2iqReply[i][20];
                     tracemessage.Append(Environment.NewLine + " - BoardId: " + k2.Fraud[i].BoardId.ToString());
 
-                    int fibres = (int)_k2iqReply[i][9];
+                    int fibres = _k2iqReply[i][9];
                     int samples = BitConverter.ToUInt16(_k2iqReply[i], 10);
-                    int cols = (int)_k2iqReply[i][12];
+                    int cols = _k2iqReply[i][12];
                     byte datatype = _k2iqReply[i][17];
 
                     k2.Fraud[i].ResultType = "None";
@@ -3171,7 +3171,7 @@ namespace QUARORO.Scanner
         {
             _loggerWorker.Trace(TRACENAME + "ExtractRawData");
 
-            byte[] fibreresults = new byte[(int)samples * 2];
+            byte[] fibreresults = new byte[samples * 2];
 
             K2RawData[] rawdata = new K2RawData[cols];
             for (int col = 0; col < cols; col++)
@@ -4788,7 +4788,7 @@ namespace QUARORO.Scanner
             {
                 case 0x01:  // General Response
                 {
-                    byte statusone = (byte)(reply[3]);
+                    byte statusone = reply[3];
                     if ((statusone & 0x01) > 0)
                     {
                         _scannerPrintErrorCode = PrintErrorCodeType.PrinterOutOfPaper;
@@ -4805,7 +4805,7 @@ namespace QUARORO.Scanner
                 }
                 case 0x02:  // iTITAN Response
                 {
-                    byte statustwo = (byte)(reply[2]);
+                    byte statustwo = reply[2];
                     if ((statustwo & 0x80) == 0)
                     {
                         _scannerPrintErrorCode = PrintErrorCodeType.PrinterCommLost;
