@@ -572,7 +572,7 @@ namespace QUARORO.Scanner
 
             byte[] reply = null;
 
-            RdmposReplyType replyType = ExecuteCommand(RdmposCmdType.RDMCMD_SCAN_STATUS_INDICATION.ToString(),
+            ExecuteCommand(RdmposCmdType.RDMCMD_SCAN_STATUS_INDICATION.ToString(),
                                  (byte)RdmposCmdType.RDMCMD_SCAN_STATUS_INDICATION,
                                  cmdmsgbuffer,
                                  ref reply, 0);

@@ -3200,7 +3200,6 @@ namespace QUARORO.Scanner
 
             byte[] fibreresults = new byte[cols * 4];
 
-            string[] base64results = new string[fibres];
             K2iqFraudDataResults[] resultsdata = new K2iqFraudDataResults[fibres];
             for (int fibre = 0; fibre < fibres; fibre++)
             {
@@ -3225,7 +3224,6 @@ namespace QUARORO.Scanner
             _loggerWorker.Trace(TRACENAME + "ExtractEnumResults");
 
             byte[] fibreresults = new byte[cols];
-            string[] base64results = new string[fibres];
 
             int enumfromIndex = 0;
             int enumtoIndex = 999;
@@ -3883,7 +3881,7 @@ namespace QUARORO.Scanner
 
             byte[] reply = null;
 
-            RdmposReplyType response = ExecuteScannerCommand(RdmposCmdType.RDMCMD_SCAN_END_SCAN, null, ref reply, 0);
+            ExecuteScannerCommand(RdmposCmdType.RDMCMD_SCAN_END_SCAN, null, ref reply, 0);
             try { WaitForItemComplete(); }
             catch { }
         }
