@@ -2117,7 +2117,7 @@ namespace QUARORO.Scanner
         }
         #endregion
 
-        #region ExcuteCommand (delegates to ApiDevice)
+        #region ExecuteCommand (delegates to ScannerApi)
 
         private RdmposReplyType ExecuteScannerCommand(RdmposCmdType cmd, byte[] cmdmsg, ref byte[] reply, uint replymessagemaxsz)
         {
