@@ -36,8 +36,7 @@ namespace Sci.Utility
         {
             get
             {
-                string state = _sciDll.GetState(_userId);
-                return state;
+                return _sciDll.GetState(_userId);
             }
         }
         internal string ScannerXml
