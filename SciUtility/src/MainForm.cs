@@ -1129,20 +1129,20 @@ namespace Sci.Utility
 
             try
             {
-                IsScanStop();
+                ThrowIfStopped();
                 // A PaperPath start asks for SendDocDetect, so an extra response arrives before the
                 // completion response and must be read first.
                 if (_docDetect)
                 {
                     // get update response 
                     response = _sciScanner.GetResponseWait();
-                    IsScanStop();
+                    ThrowIfStopped();
                     HandleResponseExceptions(response);
                 }
 
                 // get completion response
                 response = _sciScanner.GetResponseWait();
-                IsScanStop();
+                ThrowIfStopped();
                 HandleResponseExceptions(response);
 
                 // Reached only when the completion response raised nothing; this is what lets an
@@ -1157,7 +1157,7 @@ namespace Sci.Utility
             }
             catch (Exception x)
             {
-                // Any failure lands here, including the "Stopped" from IsScanStop. A failure is
+                // Any failure lands here, including the "Stopped" from ThrowIfStopped. A failure is
                 // shown, and an abort sent, only when the run was not stopped; the abort only when
                 // the scanner reports something other than Idle.
                 if (!_stop)
@@ -1186,7 +1186,7 @@ namespace Sci.Utility
         /// Drains queued responses before throwing, so the next start does not read replies left
         /// over from the stopped run.
         /// </summary>
-        private void IsScanStop()
+        private void ThrowIfStopped()
         {
             if (_stop)
             {
