@@ -40,7 +40,7 @@ namespace QUARORO.Scanner
         public string Action { get; private set; }
     }
 
-    public sealed class SciExceptionCode2
+    public sealed class SciExceptionCode
     {
         /// <summary>
         /// Three separate code sets share the same small values; which set applies depends on the
@@ -110,12 +110,12 @@ namespace QUARORO.Scanner
         public const int ConfigWarningImageOcrFontUnavailable = 0x0167;
 
         public const int ConfigWarningAuxImageColorUnavailable = 0x0170;
-        public const int ConfigWarningAuImageSurfaceUnavailable = 0x0171;
-        public const int ConfigWarningAuImageResolution100Unavailable = 0x0172;
-        public const int ConfigWarningAuImageResolution300Unavailable = 0x0173;
-        public const int ConfigWarningAuImageResolution400Unavailable = 0x0174;
-        public const int ConfigWarningAuImageResolution600Unavailable = 0x0175;
-        public const int ConfigWarningAuImageIqaUnavailable = 0x0176;
+        public const int ConfigWarningAuxImageSurfaceUnavailable = 0x0171;
+        public const int ConfigWarningAuxImageResolution100Unavailable = 0x0172;
+        public const int ConfigWarningAuxImageResolution300Unavailable = 0x0173;
+        public const int ConfigWarningAuxImageResolution400Unavailable = 0x0174;
+        public const int ConfigWarningAuxImageResolution600Unavailable = 0x0175;
+        public const int ConfigWarningAuxImageIqaUnavailable = 0x0176;
         public const int ConfigWarningAuxImageOcrUnavailable = 0x0177;
 
         public const int ConfigWarningK2iqUnavailable = 0x0180;
@@ -160,7 +160,7 @@ namespace QUARORO.Scanner
         public const int ScannerErrorMaintenanceFailed = 0x2000;
 
         /// <summary>
-        /// Operation errors 0x2000-0x2005 line up with the SciExceptionCode2 stage values 0-5 added
+        /// Operation errors 0x2000-0x2005 line up with the SciExceptionCode stage values 0-5 added
         /// to 0x2000.
         /// </summary>
         public const int ScannerErrorOperationUnavailable = 0x2000;
