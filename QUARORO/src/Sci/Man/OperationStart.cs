@@ -496,7 +496,7 @@ namespace QUARORO.Sci.Man
                         var _description = "StartTimeout is too small (" + starttimeout + ")";
                         var _action = "Setting /StartOperationDetail/StartTimeout to '500'";
                         this._loggerWorker.LogWarning(TRACENAME + "UpdateStartTimeout [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                        operationexceptions.Add(SolveVik.CreateExceptionData(256, "Warning", "Config", _description, _action));
+                        operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningStartTimeoutTooSmall, "Warning", "Config", _description, _action));
                         _starttimeout = 500;
                     }
                     else if (_timeout > 12000)
@@ -504,7 +504,7 @@ namespace QUARORO.Sci.Man
                         var _description = "StartTimeout is too large (" + starttimeout + ")";
                         var _action = "Setting /StartOperationDetail/StartTimeout to '12000'";
                         this._loggerWorker.LogWarning(TRACENAME + "UpdateStartTimeout [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                        operationexceptions.Add(SolveVik.CreateExceptionData(257, "Warning", "Config", _description, _action));
+                        operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningStartTimeoutTooLarge, "Warning", "Config", _description, _action));
                         _starttimeout = 12000;
                     }
                     else
@@ -519,7 +519,7 @@ namespace QUARORO.Sci.Man
                     var _description = "StartTimeout is not supported (" + starttimeout + ")";
                     var _action = "Setting /StartOperationDetail/StartTimeout to '12000'";
                     this._loggerWorker.LogWarning(TRACENAME + "UpdateStartTimeout [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                    operationexceptions.Add(SolveVik.CreateExceptionData(258, "Warning", "Config", _description, _action));
+                    operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningStartTimeoutNotSupported, "Warning", "Config", _description, _action));
                 }
                 this._currentStartOperationDetail.StartTimeout = _starttimeout.ToString();
                 this._loggerWorker.Trace(TRACENAME + "UpdateStartTimeout " + this._currentStartOperationDetail.StartTimeout);
@@ -545,7 +545,7 @@ namespace QUARORO.Sci.Man
                     var _description = "ImageDataPath does not exist [" + imagedatapath + "]";
                     var _action = "Setting /StartOperationDetail/ImageDataPath to ''";
                     this._loggerWorker.LogWarning(TRACENAME + "UpdateImageDataPath [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                    operationexceptions.Add(SolveVik.CreateExceptionData(259, "Warning", "Config", _description, _action));
+                    operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningStartImageDataPathNotFound, "Warning", "Config", _description, _action));
                     imagedatapath = string.Empty;
                 }
                 this._currentStartOperationDetail.ImageDataPath = imagedatapath;
@@ -631,7 +631,7 @@ namespace QUARORO.Sci.Man
                         var _description = "DoubleFeedDetection is unavailable";
                         var _action = "Setting /StartOperationDetail/DoubleFeedDetection/Enabled to 'false'";
                         this._loggerWorker.LogWarning(TRACENAME + "UpdateDoubleFeed [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                        operationexceptions.Add(SolveVik.CreateExceptionData(304, "Warning", "Config", _description, _action));
+                        operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningDoubleFeedDetectionUnavailable, "Warning", "Config", _description, _action));
                         doublefeeddetail.Enabled = false;
                     }
                 }
@@ -657,7 +657,7 @@ namespace QUARORO.Sci.Man
                         var _description = "PhysicalEndorsement is unavailable";
                         var _action = "Setting /StartOperationDetail/PhysicalEndorsement/Enabled to 'false'";
                         this._loggerWorker.LogWarning(TRACENAME + "UpdatePhysicalEndorsement [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                        operationexceptions.Add(SolveVik.CreateExceptionData(288, "Warning", "Config", _description, _action));
+                        operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningPhysicalEndorsementUnavailable, "Warning", "Config", _description, _action));
                         physicalendorsementdetail.Enabled = false;
                     }
                 }
@@ -670,7 +670,7 @@ namespace QUARORO.Sci.Man
                         var _description = "PhysicalEndorsement Data is missing";
                         var _action = "Setting /StartOperationDetail/PhysicalEndorsement/Enabled to 'false'";
                         this._loggerWorker.LogWarning(TRACENAME + "UpdatePhysicalEndorsement [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                        operationexceptions.Add(SolveVik.CreateExceptionData(289, "Warning", "Config", _description, _action));
+                        operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningPhysicalEndorsementMissingData, "Warning", "Config", _description, _action));
                         physicalendorsementdetail.Enabled = false;
                     }            
                 }
@@ -701,7 +701,7 @@ namespace QUARORO.Sci.Man
                             var _description = "VirtualEndorsement is unavailable";
                             var _action = "Setting /StartOperationDetail/VirtualEndorsement/Enabled to 'false'";
                             this._loggerWorker.LogWarning(TRACENAME + "UpdateVirtualEndorsement [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                            operationexceptions.Add(SolveVik.CreateExceptionData(336, "Warning", "Config", _description, _action));
+                            operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningVirtualEndorsementUnavailable, "Warning", "Config", _description, _action));
                             virtualendorsementdetail.Enabled = false;
                         }
                     }
@@ -710,7 +710,7 @@ namespace QUARORO.Sci.Man
                         var _description = "VirtualEndorsement Base64Data is missing";
                         var _action = "Setting /StartOperationDetail/VirtualEndorsement/Enabled to 'false'";
                         this._loggerWorker.LogWarning(TRACENAME + "UpdateVirtualEndorsement [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                        operationexceptions.Add(SolveVik.CreateExceptionData(337, "Warning", "Config", _description, _action));
+                        operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningVirtualEndorsementMissingData, "Warning", "Config", _description, _action));
                         virtualendorsementdetail.Enabled = false;
                     }            
                 }
@@ -735,7 +735,7 @@ namespace QUARORO.Sci.Man
                         var _description = "Frank is unavailable";
                         var _action = "Setting /StartOperationDetail/Frank/Enabled to 'false'";
                         this._loggerWorker.LogWarning(TRACENAME + "UpdateFrank [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                        operationexceptions.Add(SolveVik.CreateExceptionData(320, "Warning", "Config", _description, _action));
+                        operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningFrankUnavailable, "Warning", "Config", _description, _action));
                         frankdetail.Enabled = false;
                     }
                     else
@@ -750,7 +750,7 @@ namespace QUARORO.Sci.Man
                                 var _description = "Frank RegionLength is too short";
                                 var _action = "Setting /StartOperationDetail/Frank/Update to 'false'";
                                 // This case is added to the exception list as warning 321.
-                                operationexceptions.Add(SolveVik.CreateExceptionData(321, "Warning", "Config", _description, _action));
+                                operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningFrankRegionTooShort, "Warning", "Config", _description, _action));
                                 frankdetail.Update = false;
                             }            
                         }
@@ -786,7 +786,7 @@ namespace QUARORO.Sci.Man
                         var _recovery = _nativeimagingdetailcap.Contains("Gray") ? "Gray" : "Bilevel";
                         var _action = "Setting /StartOperationDetail/Image/Color to '" + _recovery + "'";
                         this._loggerWorker.LogWarning(TRACENAME + "UpdateImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                        operationexceptions.Add(SolveVik.CreateExceptionData(352, "Warning", "Config", _description, _action));
+                        operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningImageColorUnavailable, "Warning", "Config", _description, _action));
                         imagedetail.Color = _recovery;
                     }
                     // These resolution checks run in a fixed order and each may change the value
@@ -800,7 +800,7 @@ namespace QUARORO.Sci.Man
                                 "Image Resolution '100' is unavailable for color - '" + imagedetail.Color + "'";
                             var _action = "Setting /StartOperationDetail/Image/Resolution to '200'";
                             this._loggerWorker.LogWarning(TRACENAME + "UpdateImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                            operationexceptions.Add(SolveVik.CreateExceptionData(354, "Warning", "Config", _description, _action));
+                            operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningImageResolution100Unavailable, "Warning", "Config", _description, _action));
                             imagedetail.Resolution = 200;
                         }
                     }
@@ -815,7 +815,7 @@ namespace QUARORO.Sci.Man
                             var _recovery = _nativeimagingdetailcap.Contains("Gray") ? "Gray" : "Bilevel";
                             var _action = "Setting /StartOperationDetail/Image/Color to '" + _recovery + "'";
                             this._loggerWorker.LogWarning(TRACENAME + "UpdateImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                            operationexceptions.Add(SolveVik.CreateExceptionData(352, "Warning", "Config", _description, _action));
+                            operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningImageColorUnavailable, "Warning", "Config", _description, _action));
                             imagedetail.Color = _recovery;
                         }
                     }
@@ -830,7 +830,7 @@ namespace QUARORO.Sci.Man
                                 "Image Resolution '300' is unavailable - Native Imaging(" + _nativeimagingdetailcap + ")";
                             var _action = "Setting /StartOperationDetail/Image/Resolution to '200'";
                             this._loggerWorker.LogWarning(TRACENAME + "UpdateImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                            operationexceptions.Add(SolveVik.CreateExceptionData(355, "Warning", "Config", _description, _action));
+                            operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningImageResolution300Unavailable, "Warning", "Config", _description, _action));
                             imagedetail.Resolution = 200;
                         }
                     }
@@ -844,7 +844,7 @@ namespace QUARORO.Sci.Man
                                 "Image Resolution '400' is unavailable - NativeImaging(" + _nativeimagingdetailcap + ")";
                             var _action = "Setting /StartOperationDetail/Image/Resolution to '200'";
                             this._loggerWorker.LogWarning(TRACENAME + "UpdateImage [Code: Unable] [Description: "  + _description + "] [Action: " + _action + "]");
-                            operationexceptions.Add(SolveVik.CreateExceptionData(356, "Warning", "Config", _description, _action));
+                            operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningImageResolution400Unavailable, "Warning", "Config", _description, _action));
                             imagedetail.Resolution = 200;
                         }
                         else
@@ -855,7 +855,7 @@ namespace QUARORO.Sci.Man
                                     "Image Resolution '400' is unavailable - Start Type(ScanIdCard)";
                                 var _action = "Setting /StartOperationDetail/Image/Resolution to '200'";
                                 this._loggerWorker.LogWarning(TRACENAME + "UpdateImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                                operationexceptions.Add(SolveVik.CreateExceptionData(356, "Warning", "Config", _description, _action));
+                                operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningImageResolution400Unavailable, "Warning", "Config", _description, _action));
                                 imagedetail.Resolution = 200;
                             }
                         }
@@ -871,7 +871,7 @@ namespace QUARORO.Sci.Man
                                 "Image Resolution '600' is unavailable - NativeImaging(" + _nativeimagingdetailcap + ")";
                             var _action = "Setting /StartOperationDetail/Image/Resolution to '200'";
                             this._loggerWorker.LogWarning(TRACENAME + "UpdateImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                            operationexceptions.Add(SolveVik.CreateExceptionData(357, "Warning", "Config", _description, _action));
+                            operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningImageResolution600Unavailable, "Warning", "Config", _description, _action));
                             imagedetail.Resolution = 200;
                         }
                         else
@@ -885,7 +885,7 @@ namespace QUARORO.Sci.Man
                                         "Image Resolution '600' is unavailable - StartType(ScanIdCard)";
                                     var _action = "Setting /StartOperationDetail/Image/Resolution to '300'";
                                     this._loggerWorker.LogWarning(TRACENAME + "UpdateImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                                    operationexceptions.Add(SolveVik.CreateExceptionData(357, "Warning", "Config", _description, _action));
+                                    operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningImageResolution600Unavailable, "Warning", "Config", _description, _action));
                                     imagedetail.Resolution = 300;
                                 }
                             }
@@ -902,7 +902,7 @@ namespace QUARORO.Sci.Man
                                 "Image Surfaces '" + imagedetail.Surfaces + "' is unavailable - DuplexImaging(" + _duplexdetailcap.ToString() + ")";
                             var _action = "Setting /StartOperationDetail/Image/Surfaces to 'Front'";
                             this._loggerWorker.LogWarning(TRACENAME + "UpdateImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                            operationexceptions.Add(SolveVik.CreateExceptionData(353, "Warning", "Config", _description, _action));
+                            operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningImageSurfaceUnavailable, "Warning", "Config", _description, _action));
                             imagedetail.Surfaces = "Front";
                         }
                     }
@@ -917,7 +917,7 @@ namespace QUARORO.Sci.Man
                                 "Image Iqa is unavailable - ScannerType(" + _scannertype + ")";
                             var _action = "Setting /StartOperationDetail/Image/IqaEnabled to 'false'";
                             this._loggerWorker.LogWarning(TRACENAME + "UpdateImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                            operationexceptions.Add(SolveVik.CreateExceptionData(358, "Warning", "Config", _description, _action));
+                            operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningImageIqaUnavailable, "Warning", "Config", _description, _action));
                             imagedetail.IqaEnabled = false;
                         }
                     }
@@ -1023,7 +1023,7 @@ namespace QUARORO.Sci.Man
                             "AuxImage Color '" + imagedetail.Color + "' is unavailable - Native Imaging(" + _nativeimagingdetailcap + ")";
                         var _action = "Setting /StartOperationDetail/AuxImage/Color to '" + _recovery + "'";
                         this._loggerWorker.LogWarning(TRACENAME + "UpdateAuxImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                        operationexceptions.Add(SolveVik.CreateExceptionData(368, "Warning", "Config", _description, _action));
+                        operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningAuxImageColorUnavailable, "Warning", "Config", _description, _action));
                         imagedetail.Color = _recovery;
                     }
                     if (imagedetail.Resolution == 100)
@@ -1034,7 +1034,7 @@ namespace QUARORO.Sci.Man
                                 "AuxImage Resolution '100' is unavailable for color - '" + imagedetail.Color + "'";
                             var _action = "Setting /StartOperationDetail/AuxImage/Resolution to '200'";
                             this._loggerWorker.LogWarning(TRACENAME + "UpdateImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                            operationexceptions.Add(SolveVik.CreateExceptionData(370, "Warning", "Config", _description, _action));
+                            operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningAuxImageResolution100Unavailable, "Warning", "Config", _description, _action));
                             imagedetail.Resolution = 200;
                         }
                     }
@@ -1047,7 +1047,7 @@ namespace QUARORO.Sci.Man
                             var _recovery = _nativeimagingdetailcap.Contains("Gray") ? "Gray" : "Bilevel";
                             var _action = "Setting /StartOperationDetail/Image/Color to '" + _recovery + "'";
                             this._loggerWorker.LogWarning(TRACENAME + "UpdateImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                            operationexceptions.Add(SolveVik.CreateExceptionData(352, "Warning", "Config", _description, _action));
+                            operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningImageColorUnavailable, "Warning", "Config", _description, _action));
                             imagedetail.Color = _recovery;
                         }
                     }
@@ -1059,7 +1059,7 @@ namespace QUARORO.Sci.Man
                                 "AuxImage Resolution '300' is unavailable - Native Imaging(" + _nativeimagingdetailcap + ")";
                             var _action = "Setting /StartOperationDetail/AuxImage/Resolution to '200'";
                             this._loggerWorker.LogWarning(TRACENAME + "UpdateAuxImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                            operationexceptions.Add(SolveVik.CreateExceptionData(371, "Warning", "Config", _description, _action));
+                            operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningAuxImageResolution300Unavailable, "Warning", "Config", _description, _action));
                             imagedetail.Resolution = 200;
                         }
                     }
@@ -1071,7 +1071,7 @@ namespace QUARORO.Sci.Man
                                 "AuxImage Resolution '400' is unavailable - NativeImaging(" + _nativeimagingdetailcap + ")";
                             var _action = "Setting /StartOperationDetail/AuxImage/Resolution to '200'";
                             this._loggerWorker.LogWarning(TRACENAME + "UpdateImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                            operationexceptions.Add(SolveVik.CreateExceptionData(372, "Warning", "Config", _description, _action));
+                            operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningAuxImageResolution400Unavailable, "Warning", "Config", _description, _action));
                             imagedetail.Resolution = 200;
                         }
                         else
@@ -1082,7 +1082,7 @@ namespace QUARORO.Sci.Man
                                     "AuxImage Resolution '400' is unavailable - Start Type(ScanIdCard)";
                                 var _action = "Setting /StartOperationDetail/AuxImage/Resolution to '200'";
                                 this._loggerWorker.LogWarning(TRACENAME + "UpdateImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                                operationexceptions.Add(SolveVik.CreateExceptionData(372, "Warning", "Config", _description, _action));
+                                operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningAuxImageResolution400Unavailable, "Warning", "Config", _description, _action));
                                 imagedetail.Resolution = 200;
                             }
                         }
@@ -1095,7 +1095,7 @@ namespace QUARORO.Sci.Man
                                 "Image Resolution '600' is unavailable - NativeImaging(" + _nativeimagingdetailcap + ")";
                             var _action = "Setting /StartOperationDetail/AuxImage/Resolution to '200'";
                             this._loggerWorker.LogWarning(TRACENAME + "UpdateImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                            operationexceptions.Add(SolveVik.CreateExceptionData(373, "Warning", "Config", _description, _action));
+                            operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningAuxImageResolution600Unavailable, "Warning", "Config", _description, _action));
                             imagedetail.Resolution = 200;
                         }
                         else
@@ -1109,7 +1109,7 @@ namespace QUARORO.Sci.Man
                                         "Image Resolution '600' is unavailable - StartType(ScanIdCard)";
                                     var _action = "Setting /StartOperationDetail/AuxImage/Resolution to '300'";
                                     this._loggerWorker.LogWarning(TRACENAME + "UpdateImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                                    operationexceptions.Add(SolveVik.CreateExceptionData(373, "Warning", "Config", _description, _action));
+                                    operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningAuxImageResolution600Unavailable, "Warning", "Config", _description, _action));
                                     imagedetail.Resolution = 300;
                                 }
                             }
@@ -1124,7 +1124,7 @@ namespace QUARORO.Sci.Man
                                 "AuxImage Surfaces '" + imagedetail.Surfaces + "' is unavailable - DuplexImaging(" + _duplexdetailcap.ToString() + ")";
                             var _action = "Setting /StartOperationDetail/AuxImage/Surfaces to 'Front'";
                             this._loggerWorker.LogWarning(TRACENAME + "UpdateAuxImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                            operationexceptions.Add(SolveVik.CreateExceptionData(369, "Warning", "Config", _description, _action));
+                            operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningAuxImageSurfaceUnavailable, "Warning", "Config", _description, _action));
                             imagedetail.Surfaces = "Front";
                         }
                     }
@@ -1139,7 +1139,7 @@ namespace QUARORO.Sci.Man
                                     "AuxImage Iqa is not supported - ScannerType(" + _scannertype + ")";
                             var _action = "Setting /StartOperationDetail/AuxImage/IqaEnabled to 'false'";
                             this._loggerWorker.LogWarning(TRACENAME + "UpdateAuxImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                            operationexceptions.Add(SolveVik.CreateExceptionData(374, "Warning", "Config", _description, _action));
+                            operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningAuxImageIqaUnavailable, "Warning", "Config", _description, _action));
                             imagedetail.IqaEnabled = false;
                         }
                     }
@@ -1151,7 +1151,7 @@ namespace QUARORO.Sci.Man
                             "AuxImage Ocr is unavailable" ;
                         var _action = "Setting /StartOperationDetail/AuxImage/Ocr to null";
                         this._loggerWorker.LogWarning(TRACENAME + "UpdateAuxImage [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                        operationexceptions.Add(SolveVik.CreateExceptionData(375, "Warning", "Config", _description, _action));
+                        operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningAuxImageOcrUnavailable, "Warning", "Config", _description, _action));
                         imagedetail.Ocr = null;
                     }
                     // The auxiliary image always takes the merchant and owner code stored on the
@@ -1188,7 +1188,7 @@ namespace QUARORO.Sci.Man
                         var _description = "Micr is unavailable";
                         var _action = "Setting /StartOperationDetail/Micr/Enabled to 'false'";
                         this._loggerWorker.LogWarning(TRACENAME + "UpdateMicr [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                        operationexceptions.Add(SolveVik.CreateExceptionData(272, "Warning", "Config", _description, _action));
+                        operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningMicrUnavailable, "Warning", "Config", _description, _action));
                         micrdetail.Enabled = false;
                     }
                 }
@@ -1202,7 +1202,7 @@ namespace QUARORO.Sci.Man
                         var _description = "Micr Font '" + micrdetail.Font + "' is unavailable - Micr Fonts(" + _microdetailcap.ToString() + ")";
                         var _action = "Setting /StartOperationDetail/Micr/Font to 'E13b'";
                         this._loggerWorker.LogWarning(TRACENAME + "UpdateMicr [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                        operationexceptions.Add(SolveVik.CreateExceptionData(273, "Warning", "Config", _description, _action));
+                        operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningMicrFontUnavailable, "Warning", "Config", _description, _action));
                         micrdetail.Font = "E13b";
                     }            
                 }
@@ -1273,7 +1273,7 @@ namespace QUARORO.Sci.Man
                         var _description = "K2iq is unavailable";
                         var _action = "Setting /StartOperationDetail/K2iq/Enabled to 'false'";
                         this._loggerWorker.LogWarning(TRACENAME + "UpdateK2iq [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                        operationexceptions.Add(SolveVik.CreateExceptionData(384, "Warning", "Config", _description, _action));
+                        operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningK2iqUnavailable, "Warning", "Config", _description, _action));
                         k2iqdetail.Enabled = false;
                     }
                 }
@@ -1302,7 +1302,7 @@ namespace QUARORO.Sci.Man
                         var _description = "Display is unavailable";
                         var _action = "Setting /StartOperationDetail/Display/Enabled to 'false'";
                         this._loggerWorker.LogWarning(TRACENAME + "UpdateDisplay [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                        operationexceptions.Add(SolveVik.CreateExceptionData(400, "Warning", "Config", _description, _action));
+                        operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningDisplayUnavailable, "Warning", "Config", _description, _action));
                         displaydetail.Enabled = false;
                     }
                 }
@@ -1339,7 +1339,7 @@ namespace QUARORO.Sci.Man
                     var _description = "CleanCycle " + cleancycledetail.CycleType + " is unavailable";
                     var _action = "Setting /StartOperationDetail/CleanCycle/Execute etc to 'false'";
                     this._loggerWorker.LogWarning(TRACENAME + "UpdateCleanCycle [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
-                    operationexceptions.Add(SolveVik.CreateExceptionData(400, "Warning", "Config", _description, _action));
+                    operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningCleanCycleUnavailable, "Warning", "Config", _description, _action));
                     cleancycledetail.Execute = false;
                     cleancycledetail.UpdateCycleCount = false;
                     cleancycledetail.UpdateDate = false;
