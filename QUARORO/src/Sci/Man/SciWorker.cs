@@ -210,7 +210,7 @@ namespace QUARORO.Sci.Man
             catch (Exception e)
             {
                 _loggerWorker.LogError("Connect", TRACENAME + "Connect EXCEPTION: " + e.Message);
-                exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(8343, "Error", "Scanner", "Exception (Connect: " + e.Message + ")", "Check scanner power and connection"));
+                exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(QUARORO.Scanner.SciExceptionNumber.ScannerErrorExceptionConnect, "Error", "Scanner", "Exception (Connect: " + e.Message + ")", "Check scanner power and connection"));
                 return false;
             }
             finally
@@ -347,7 +347,7 @@ namespace QUARORO.Sci.Man
                 {
                     return false;
                 }
-                exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(8344, "Error", "Scanner", "Exception (Activate:" + e.Message + ")", e.Action));
+                exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(QUARORO.Scanner.SciExceptionNumber.ScannerErrorExceptionActivate, "Error", "Scanner", "Exception (Activate:" + e.Message + ")", e.Action));
                 return true;
             }
             catch (Exception e)
@@ -408,7 +408,7 @@ namespace QUARORO.Sci.Man
             }
             catch (Exception e)
             {
-                exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(12440, "Error", "Data", "Exception (" + e.Message + ")", "Check input data"));
+                exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(QUARORO.Scanner.SciExceptionNumber.DataErrorExceptionDeserialize, "Error", "Data", "Exception (" + e.Message + ")", "Check input data"));
                 List<string> notifications = new List<string>();
                 QUARORO.Sci.Xml.ResponseData responsedata = QUARORO.Sci.Xml.SolveVik.NewResponseData("ProcessOperation");
                 QueueResponse(ref responsedata, ref exceptions, ref notifications);
@@ -1637,7 +1637,7 @@ namespace QUARORO.Sci.Man
                 }
                 catch (QUARORO.Scanner.ScannerException e)
                 {
-                    exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(0x0202, "Warning", "Scanner", "Maintenance failed (Diagnostic: " + e.Message + ")", e.Action));
+                    exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(QUARORO.Scanner.SciExceptionNumber.ScannerWarningMaintenanceDiagnostic, "Warning", "Scanner", "Maintenance failed (Diagnostic: " + e.Message + ")", e.Action));
                 }
             }
             responsedata.Diagnostics = GatherDiagnosticsData(diagnostics);
@@ -2145,7 +2145,7 @@ namespace QUARORO.Sci.Man
                         System.Threading.Thread.Sleep(100);
                         // Uses the same 0x0202 + starttype * 0x10 number that ScannerOperationWait
                         // gives a device timeout, so callers cannot tell the two apart.
-                        Int32 code = 0x0202 + ((int)starttype * 0x10);
+                        Int32 code = QUARORO.Scanner.SciExceptionNumber.ScannerWarningOperationTimeout + ((int)starttype * 0x10);
                         throw new QUARORO.Scanner.SciException(code, "Warning", "Scanner", "Wait for " + starttype.ToString() + " failed ([Timeout])", "Operation cancelled");
                     }
                 }
@@ -2194,7 +2194,7 @@ namespace QUARORO.Sci.Man
                 _loggerWorker.TraceLevelLogging = true;
                 _loggerWorker.Trace(TRACENAME + "ThrowStopWarning - " + starttype.ToString() + " - Stopped");
                 notifications.Add("Stopped");
-                Int32 code = 0x0200 + ((int)starttype * 0x10);
+                Int32 code = QUARORO.Scanner.SciExceptionNumber.ScannerWarningOperationStopped + ((int)starttype * 0x10);
                 throw new QUARORO.Scanner.SciException(code, "Warning", "Scanner", starttype.ToString() + " interrupted after " + milliseconds + " ms ([Stopped])", "Operation cancelled");
             }
         }
@@ -2212,7 +2212,7 @@ namespace QUARORO.Sci.Man
                 if (_scannerDevice.DetectedDoubleFeed)
                 {
                     notifications.Add("DoubleFeed");
-                    Int32 code = 0x2006 + ((int)starttype * 0x10);
+                    Int32 code = QUARORO.Scanner.SciExceptionNumber.ScannerErrorOperationDoubleFeed + ((int)starttype * 0x10);
                     if (doublefeedstoponerror)
                     {
                         throw new QUARORO.Scanner.SciException(code, "Error", "Scanner", starttype.ToString() + " failed ([DoubleFeed])", "Operation cancelled");
@@ -2220,7 +2220,7 @@ namespace QUARORO.Sci.Man
                     else
                     {
                         _loggerWorker.LogWarning("IsDoubleFeed", TRACENAME + "Warning - IsDoubleFeed - " + starttype.ToString() + " failed ([DoubleFeed])");
-                        code = 0x0201 + ((int)starttype * 0x10);
+                        code = QUARORO.Scanner.SciExceptionNumber.ScannerWarningOperationDoubleFeed + ((int)starttype * 0x10);
                         exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(0x08A3, "Warning", "Scanner", starttype.ToString() + " failed ([DoubleFeed])", "Operation continuing"));
                     }
                 }
@@ -2233,7 +2233,7 @@ namespace QUARORO.Sci.Man
             {
                 _loggerWorker.LogWarning("IsDataLoss", TRACENAME + "Warning - IsDataLoss - " + starttype.ToString() + " failed ([DataLoss])");
                 notifications.Add("DataLoss");
-                Int32 code = 0x0203 + ((int)starttype * 0x10);
+                Int32 code = QUARORO.Scanner.SciExceptionNumber.ScannerWarningOperationDataLoss + ((int)starttype * 0x10);
                 exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(code, "Warning", "Scanner", starttype.ToString() + " failed ([DataLoss])", "Operation continuing"));
             }
         }
@@ -2383,7 +2383,7 @@ namespace QUARORO.Sci.Man
                 // Begin, Wait, Complete, End and Recover failures map to 0x2001 to 0x2005, plus
                 // the start type times 0x10. For example, start type 2 failing at begin gives
                 // 0x2021. Each start type therefore owns one 0x10 block.
-                Int32 code = 0x2001 + ((int)starttype * 0x10);
+                Int32 code = QUARORO.Scanner.SciExceptionNumber.ScannerErrorOperationBegin + ((int)starttype * 0x10);
                 throw new QUARORO.Scanner.SciException(code, "Error", "Scanner", "Begin " + starttype.ToString() + " failed (" + e.Message + ")", e.Action);
             }
         }
@@ -2405,12 +2405,12 @@ namespace QUARORO.Sci.Man
                 // depend on that warning text containing "[Timeout]" in order to retry.
                 if (e.Message.Equals("[Timeout]"))
                 {
-                    Int32 code = 0x0202 + ((int)starttype * 0x10);
+                    Int32 code = QUARORO.Scanner.SciExceptionNumber.ScannerWarningOperationTimeout + ((int)starttype * 0x10);
                     throw new QUARORO.Scanner.SciException(code, "Warning", "Scanner", "Wait for " + starttype.ToString() + " failed (" + e.Message + ")", e.Action);
                 }
                 else
                 {
-                    Int32 code = 0x2002 + ((int)starttype * 0x10);
+                    Int32 code = QUARORO.Scanner.SciExceptionNumber.ScannerErrorOperationWait + ((int)starttype * 0x10);
                     throw new QUARORO.Scanner.SciException(code, "Error", "Scanner", "Wait for " + starttype.ToString() + " failed (" + e.Message + ")", e.Action);
                 }
             }
@@ -2424,7 +2424,7 @@ namespace QUARORO.Sci.Man
             }
             catch (QUARORO.Scanner.ScannerException e)
             {
-                Int32 code = 0x2003 + ((int)starttype * 0x10);
+                Int32 code = QUARORO.Scanner.SciExceptionNumber.ScannerErrorOperationComplete + ((int)starttype * 0x10);
                 throw new QUARORO.Scanner.SciException(code, "Error", "Scanner", "Complete " + starttype.ToString() + " failed (" + e.Message + ")", e.Action);
             }
         }
@@ -2437,7 +2437,7 @@ namespace QUARORO.Sci.Man
             }
             catch (QUARORO.Scanner.ScannerException e)
             {
-                Int32 code = 0x2004 + ((int)starttype * 0x10);
+                Int32 code = QUARORO.Scanner.SciExceptionNumber.ScannerErrorOperationEnd + ((int)starttype * 0x10);
                 throw new QUARORO.Scanner.SciException(code, "Error", "Scanner", "End " + starttype.ToString() + " failed (" + e.Message + ")", e.Action);
             }
         }
@@ -2450,7 +2450,7 @@ namespace QUARORO.Sci.Man
             }
             catch (QUARORO.Scanner.ScannerException e)
             {
-                Int32 code = 0x2005 + ((int)starttype * 0x10);
+                Int32 code = QUARORO.Scanner.SciExceptionNumber.ScannerErrorOperationRecover + ((int)starttype * 0x10);
                 throw new QUARORO.Scanner.SciException(code, "Error", "Scanner", "Recover " + starttype.ToString() + " failed (" + e.Message + ")", e.Action);
             }
         }
@@ -2465,7 +2465,7 @@ namespace QUARORO.Sci.Man
             {
                 // Data failures use 0x3000 + data type * 0x10, in a block separate from the
                 // operation codes.
-                Int32 code = 0x3000 + ((int)devicedatatype * 0x10);
+                Int32 code = QUARORO.Scanner.SciExceptionNumber.DataError + ((int)devicedatatype * 0x10);
                 throw new QUARORO.Scanner.SciException(code, "Error", "Data", devicedatatype.ToString() + " data failed (" + e.Message + ")", e.Action);
             }
         }
@@ -2559,7 +2559,7 @@ namespace QUARORO.Sci.Man
             if (_scannerDetail.MetaSerialNumber.Contains("?"))
             {
                 _loggerWorker.LogWarning(TRACENAME + "GatherItemData SciException [Code: Scanner] [Description: Serial Number is not valid [" + _scannerDetail.MetaSerialNumber + " - TrackFault] [Action: Try restarting the NorriTra/Recycle scanner power]");
-                exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(0x3097, "Error", "Data", "Exception (Scanner Serial Number is not valid [" + _scannerDetail.MetaSerialNumber + "])", "Reset scanner and try again"));
+                exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(QUARORO.Scanner.SciExceptionNumber.DataErrorExceptionInvalidScannerSerialNumber, "Error", "Data", "Exception (Scanner Serial Number is not valid [" + _scannerDetail.MetaSerialNumber + "])", "Reset scanner and try again"));
             }
 
             return itemdata;
@@ -2606,18 +2606,18 @@ namespace QUARORO.Sci.Man
                 if (micrdata == null)
                 {
                     notifications.Add("MicrMissing");
-                    throw new QUARORO.Scanner.SciException(0x3010, "Error", "Data", devicedatatype.ToString() + " data failed ([MicrMissing]) ", "Operation cancelled");
+                    throw new QUARORO.Scanner.SciException(QUARORO.Scanner.SciExceptionNumber.DataErrorMicrFailed, "Error", "Data", devicedatatype.ToString() + " data failed ([MicrMissing]) ", "Operation cancelled");
                 }
                 // MicrLine is expected to be non-null whenever the device returns data.
                 if (micrdata.MicrLine.Length == 0)
                 {
                     notifications.Add("MicrMissing");
-                    throw new QUARORO.Scanner.SciException(0x3011, "Error", "Data", devicedatatype.ToString() + " data failed ([MicrMissing]) ", "Operation cancelled");
+                    throw new QUARORO.Scanner.SciException(QUARORO.Scanner.SciExceptionNumber.DataErrorMicrMissing, "Error", "Data", devicedatatype.ToString() + " data failed ([MicrMissing]) ", "Operation cancelled");
                 }
                 if (micrdata.MicrLine.Contains("?"))
                 {
                     notifications.Add("MicrRejects");
-                    throw new QUARORO.Scanner.SciException(0x3012, "Error", "Data", devicedatatype.ToString() + " data failed ([MicrRejects]) ", "Operation cancelled");
+                    throw new QUARORO.Scanner.SciException(QUARORO.Scanner.SciExceptionNumber.DataErrorMicrRejects, "Error", "Data", devicedatatype.ToString() + " data failed ([MicrRejects]) ", "Operation cancelled");
                 }
             }
             catch (QUARORO.Scanner.SciException e)
@@ -2634,7 +2634,7 @@ namespace QUARORO.Sci.Man
                     // When StopOnError is off, the error is downgraded to a warning that keeps the
                     // low byte. For example, 0x3012 (MICR rejects) becomes 0x0312.
                     int number = e.Number;
-                    int code = 0x0300 + (number & 0xFF);
+                    int code = QUARORO.Scanner.SciExceptionNumber.DataWarning + (number & 0xFF);
                     exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(code, "Warning", e.Code, e.Description, e.Action));
                     _loggerWorker.LogWarning("GatherMicrData SciException", TRACENAME + "GatherMicrData - [Message: " + e.Message + "] [Action: " + e.Action + "]");
                 }
@@ -2666,7 +2666,7 @@ namespace QUARORO.Sci.Man
                 if (imagedata == null)
                 {
                     notifications.Add("ImageMissing");
-                    code = 0x3021;
+                    code = QUARORO.Scanner.SciExceptionNumber.DataErrorImageMissing;
                     throw new QUARORO.Scanner.SciException(code, "Error", "Data", s, "Operation cancelled");
                 }
 
@@ -2685,21 +2685,21 @@ namespace QUARORO.Sci.Man
                         if (imagedata == null)
                         {
                             notifications.Add("ImageMissing");
-                            code = 0x3021;
+                            code = QUARORO.Scanner.SciExceptionNumber.DataErrorImageMissing;
                             throw new QUARORO.Scanner.SciException(code, "Error", "Data", s, "Operation cancelled");
                         }
 
                         if ((imagedata.Base64Data.Length == 0) && (imagedata.Filename.Length == 0))
                         {
                             notifications.Add("ImageMissing");
-                            code = 0x3021;
+                            code = QUARORO.Scanner.SciExceptionNumber.DataErrorImageMissing;
                             throw new QUARORO.Scanner.SciException(code, "Error", "Data", s, "Operation cancelled");
                         }
                     }
                     else
                     {
                         notifications.Add("ImageMissing");
-                        code = 0x3021;
+                        code = QUARORO.Scanner.SciExceptionNumber.DataErrorImageMissing;
                         throw new QUARORO.Scanner.SciException(code, "Error", "Data", s, "Operation cancelled");
                     }
                 }
@@ -2816,19 +2816,19 @@ namespace QUARORO.Sci.Man
                 if (ocrzonedata == null)
                 {
                     notifications.Add("OcrMissing");
-                    throw new QUARORO.Scanner.SciException(0x3030, "Error", "Data", "Ocr data failed (" + zonedetail.Id + " - " + zonedetail.Font + " [OcrMissing])", "Operation cancelled");
+                    throw new QUARORO.Scanner.SciException(QUARORO.Scanner.SciExceptionNumber.DataErrorOcrFailed, "Error", "Data", "Ocr data failed (" + zonedetail.Id + " - " + zonedetail.Font + " [OcrMissing])", "Operation cancelled");
                 }
 
                 if (string.IsNullOrWhiteSpace(ocrzonedata.OcrLine))
                 {
                     notifications.Add("OcrMissing");
-                    throw new QUARORO.Scanner.SciException(0x3031, "Error", "Data", "Ocr data failed (" + zonedetail.Id + " - " + zonedetail.Font + " [OcrMissing])", "Operation cancelled");
+                    throw new QUARORO.Scanner.SciException(QUARORO.Scanner.SciExceptionNumber.DataErrorOcrMissing, "Error", "Data", "Ocr data failed (" + zonedetail.Id + " - " + zonedetail.Font + " [OcrMissing])", "Operation cancelled");
                 }
 
                 if (ocrzonedata.OcrLine.Contains("?"))
                 {
                     notifications.Add("OcrRejects");
-                    throw new QUARORO.Scanner.SciException(0x3032, "Error", "Data", "Ocr data failed (" + zonedetail.Id + " - " + zonedetail.Font + " [OcrRejects])", "Operation cancelled");
+                    throw new QUARORO.Scanner.SciException(QUARORO.Scanner.SciExceptionNumber.DataErrorOcrRejects, "Error", "Data", "Ocr data failed (" + zonedetail.Id + " - " + zonedetail.Font + " [OcrRejects])", "Operation cancelled");
                 }
             }
             catch (QUARORO.Scanner.SciException e)
@@ -2843,7 +2843,7 @@ namespace QUARORO.Sci.Man
                     int number = e.Number;
                     // Same downgrade as MICR. For example, 0x3032 (OCR rejects) becomes the
                     // warning 0x0332.
-                    int code = 0x0300 + (number & 0xFF);
+                    int code = QUARORO.Scanner.SciExceptionNumber.DataWarning + (number & 0xFF);
 
                     exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(code, "Warning", e.Code, e.Description, e.Action));
                     _loggerWorker.LogError("GatherOcrZoneData SciException", TRACENAME + "GatherOcrZoneData - [Message: " + e.Message + "] [Action: " + e.Action + "]");
@@ -2873,7 +2873,7 @@ namespace QUARORO.Sci.Man
                 if ((msrdata.Track1.Data == null) && (msrdata.Track2.Data == null) && (msrdata.Track3.Data == null))
                 {
                     notifications.Add("MsrMissing");
-                    throw new QUARORO.Scanner.SciException(0x0341, "Warning", "Data", "SwipeMsrCard failed (All tracks are null)", "No data returned");
+                    throw new QUARORO.Scanner.SciException(QUARORO.Scanner.SciExceptionNumber.DataWarningMsrMissing, "Warning", "Data", "SwipeMsrCard failed (All tracks are null)", "No data returned");
                 }
             }
             catch (QUARORO.Scanner.SciException e)
@@ -2901,12 +2901,12 @@ namespace QUARORO.Sci.Man
                 if (k2iqdata == null)
                 {
                     notifications.Add("K2iqMissing");
-                    throw new QUARORO.Scanner.SciException(0x3051, "Error", "Data", "K2iq data failed ([K2iqMissing])", "Operation cancelled");
+                    throw new QUARORO.Scanner.SciException(QUARORO.Scanner.SciExceptionNumber.DataErrorK2iqMissing, "Error", "Data", "K2iq data failed ([K2iqMissing])", "Operation cancelled");
                 }
                 if (k2iqdata.Fraud == null)
                 {
                     notifications.Add("K2iqMissing");
-                    throw new QUARORO.Scanner.SciException(0x3051, "Error", "Data", "K2iq data failed ([K2iqMissing])", "Operation cancelled");
+                    throw new QUARORO.Scanner.SciException(QUARORO.Scanner.SciExceptionNumber.DataErrorK2iqMissing, "Error", "Data", "K2iq data failed ([K2iqMissing])", "Operation cancelled");
                 }
                 // Each fraud entry must have at least one of ResultsEnum or ResultsRaw, otherwise
                 // the whole K2iq result counts as missing.
@@ -2915,7 +2915,7 @@ namespace QUARORO.Sci.Man
                     if ((k2iqdata.Fraud[i].ResultsEnum == null) && (k2iqdata.Fraud[i].ResultsRaw == null))
                     {
                         notifications.Add("K2iqMissing");
-                        throw new QUARORO.Scanner.SciException(0x3051, "Error", "Data", "K2iq data failed ([K2iqMissing])", "Operation cancelled");
+                        throw new QUARORO.Scanner.SciException(QUARORO.Scanner.SciExceptionNumber.DataErrorK2iqMissing, "Error", "Data", "K2iq data failed ([K2iqMissing])", "Operation cancelled");
                     }
                 }
             }
@@ -3117,7 +3117,7 @@ namespace QUARORO.Sci.Man
                 // If serialization fails, responseXml stays empty and that empty string is still
                 // sent. The merged data lives only on the response object.
                 _loggerWorker.Trace(TRACENAME + "QueueResponse - EXCEPTION - " + e.Message);
-                exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(0x3099, "Error", "Data", "Exception (" + e.Message + ")", "Operation continuing"));
+                exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(QUARORO.Scanner.SciExceptionNumber.DataErrorExceptionMalformedResponse, "Error", "Data", "Exception (" + e.Message + ")", "Operation continuing"));
                 responsedata.TimeStamp = DateTime.Now.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fff");
                 responsedata.Exception = GatherExceptionData(responsedata.Exception, ref exceptions);
                 responsedata.Notifications = GatherNotifications(responsedata.Notifications, ref notifications);
