@@ -624,8 +624,7 @@ namespace QUARORO.Sci.Man
 
                 CommandItem command = new CommandItem();
                 command.CommandType = CommandType.CompleteOperation;
-                // Command id 4 is passed as the CompleteType value that stands for abort.
-                command.CommandId = 4;   //abort
+                command.CommandId = (int)CompleteType.OperationAbort;
                 command.Details = string.Empty;
                 command.Block = block;
                 command.Signal = new ManualResetEvent(false);
