@@ -20,7 +20,7 @@ namespace QUARORO.Scanner
 		void Activate();
 		void Deactivate();
 		void OperationSetup(Sci.Xml.StartOperationDetail startoperationdetail);
-		void OperationSetup(Sci.Xml.CompleteOperationDetail startoperationdetail);
+		void OperationSetup(Sci.Xml.CompleteOperationDetail completeoperationdetail);
 		/// <summary>
 		/// Operation calls take the same start type and detail array through Begin, Wait, Complete
 		/// and End; OperationRecover takes only the start type.

@@ -1196,10 +1196,10 @@ namespace QUARORO.Sci.Man
                 // A font not found in the device's font text is replaced by E13b.
                 if (micrdetail.Enabled)
                 {
-                    string _microdetailcap = this._scannerDetail.CapMicr.Detail;
-                    if (!_microdetailcap.Contains(micrdetail.Font))
+                    string _micrdetailcap = this._scannerDetail.CapMicr.Detail;
+                    if (!_micrdetailcap.Contains(micrdetail.Font))
                     {
-                        var _description = "Micr Font '" + micrdetail.Font + "' is unavailable - Micr Fonts(" + _microdetailcap.ToString() + ")";
+                        var _description = "Micr Font '" + micrdetail.Font + "' is unavailable - Micr Fonts(" + _micrdetailcap.ToString() + ")";
                         var _action = "Setting /StartOperationDetail/Micr/Font to 'E13b'";
                         this._loggerWorker.LogWarning(TRACENAME + "UpdateMicr [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
                         operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningMicrFontUnavailable, "Warning", "Config", _description, _action));

@@ -1157,7 +1157,7 @@ namespace QUARORO.Sci.Man
             // However if there is a complete image details modify merchant/ownercode
             string amount = string.Empty;
 
-            QUARORO.Sci.Xml.FrankDetail FrankDetail = _operationStart.Details.Frank;
+            QUARORO.Sci.Xml.FrankDetail frankdetail = _operationStart.Details.Frank;
 
             QUARORO.Sci.Xml.PhysicalEndorsementDetail physicalendorsement = null;
 
@@ -1189,7 +1189,7 @@ namespace QUARORO.Sci.Man
 
             if (_operationComplete.Details.Frank != null)
             {
-                FrankDetail = _operationComplete.Details.Frank;
+                frankdetail = _operationComplete.Details.Frank;
             }
 
 
@@ -1256,7 +1256,7 @@ namespace QUARORO.Sci.Man
                 int resolution = 0;
                 // Device complete arguments: [accept flag, resolution, buffer mask, physical
                 // endorsement, frank]. A mask of 0 asks for no new buffers.
-                object[] completedetails = new object[] { true, resolution, bufferid, physicalendorsement, FrankDetail };
+                object[] completedetails = new object[] { true, resolution, bufferid, physicalendorsement, frankdetail };
                 if (gathernewinfo)
                 {
                     // Only the mask is updated; the resolution obtained here is not written into
@@ -1611,12 +1611,12 @@ namespace QUARORO.Sci.Man
             }
         }
 
-        private void MaintainDiagnostics(ref QUARORO.Sci.Xml.ResponseData responsedata, QUARORO.Sci.Xml.DiagnosticDetail[] diagnotics, ref List<QUARORO.Sci.Xml.ExceptionData> exceptions, ref List<string> notifications)
+        private void MaintainDiagnostics(ref QUARORO.Sci.Xml.ResponseData responsedata, QUARORO.Sci.Xml.DiagnosticDetail[] diagnosticdetails, ref List<QUARORO.Sci.Xml.ExceptionData> exceptions, ref List<string> notifications)
         {
             _loggerWorker.Trace(TRACENAME + "MaintainDiagnostics");
             List<QUARORO.Sci.Xml.DiagnosticData> diagnostics = new List<QUARORO.Sci.Xml.DiagnosticData>();
 
-            foreach (QUARORO.Sci.Xml.DiagnosticDetail diagnostic in diagnotics)
+            foreach (QUARORO.Sci.Xml.DiagnosticDetail diagnostic in diagnosticdetails)
             {
                 try
                 {
@@ -2018,7 +2018,7 @@ namespace QUARORO.Sci.Man
         /// <summary>
         /// Returns [physical endorsement, resolution, color]. AuxImage must not be null here.
         /// </summary>
-        private object[] CreateScanObjects(QUARORO.Sci.Xml.PhysicalEndorsementDetail phsicalendorsement)
+        private object[] CreateScanObjects(QUARORO.Sci.Xml.PhysicalEndorsementDetail physicalendorsement)
         {
             string color = _operationStart.Details.Image.Color;
             int resolution = _operationStart.Details.Image.Resolution;
@@ -2043,7 +2043,7 @@ namespace QUARORO.Sci.Man
                 }
             }
 
-            return new object[] { phsicalendorsement, resolution, color };
+            return new object[] { physicalendorsement, resolution, color };
         }
 
         /// <summary>
