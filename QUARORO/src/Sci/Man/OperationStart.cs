@@ -1199,7 +1199,7 @@ namespace QUARORO.Sci.Man
                     string _micrdetailcap = this._scannerDetail.CapMicr.Detail;
                     if (!_micrdetailcap.Contains(micrdetail.Font))
                     {
-                        var _description = "Micr Font '" + micrdetail.Font + "' is unavailable - Micr Fonts(" + _micrdetailcap.ToString() + ")";
+                        var _description = "Micr Font '" + micrdetail.Font + "' is unavailable - Micr Fonts(" + _micrdetailcap + ")";
                         var _action = "Setting /StartOperationDetail/Micr/Font to 'E13b'";
                         this._loggerWorker.LogWarning(TRACENAME + "UpdateMicr [Code: Unable] [Description: " + _description + "] [Action: " + _action + "]");
                         operationexceptions.Add(SolveVik.CreateExceptionData(SciExceptionNumber.ConfigWarningMicrFontUnavailable, "Warning", "Config", _description, _action));

@@ -598,8 +598,7 @@ namespace QUARORO.Sci.Man
             {
                 if (!this._scannerDetail.CapEndpoint.Detail.Contains("Hold"))
                 {
-                    Int32 code = 8224;
-                    throw new QUARORO.Scanner.SciException(code, "Error", "Scanner", "ScanDecisionItem failed ([Unavailable])", "Operation cancelled");
+                    throw new QUARORO.Scanner.SciException(8224, "Error", "Scanner", "ScanDecisionItem failed ([Unavailable])", "Operation cancelled");
                 }
 
                 // Handle send doc detect
@@ -852,8 +851,7 @@ namespace QUARORO.Sci.Man
                 // marks ID card imaging as unavailable.
                 if (!this._scannerDetail.CapIdCardImaging.Available)
                 {
-                    Int32 code = 8256;
-                    throw new QUARORO.Scanner.SciException(code, "Error", "Scanner", "ScanIdCard failed ([Unavailable])", "Operation cancelled");
+                    throw new QUARORO.Scanner.SciException(8256, "Error", "Scanner", "ScanIdCard failed ([Unavailable])", "Operation cancelled");
                 }
 
                 scanobjects = CreateScanObjects(null);
@@ -894,8 +892,7 @@ namespace QUARORO.Sci.Man
                 //if msr not available then exit
                 if (!this._scannerDetail.CapMsr.Available)
                 {
-                    Int32 code = 8272;
-                    throw new QUARORO.Scanner.SciException(code, "Error", "Scanner", "SwipeMsrCard failed ([Unavailable])", "Operation cancelled");
+                    throw new QUARORO.Scanner.SciException(8272, "Error", "Scanner", "SwipeMsrCard failed ([Unavailable])", "Operation cancelled");
                 }
 
                 ScannerOperationBegin(StartType.SwipeMsrCard, null);
@@ -932,8 +929,7 @@ namespace QUARORO.Sci.Man
             {
                 if (!this._scannerDetail.CapPrinter.Available)
                 {
-                    Int32 code = 8288;
-                    throw new QUARORO.Scanner.SciException(code, "Error", "Scanner", "Print failed ([Unavailable])", "Operation cancelled");
+                    throw new QUARORO.Scanner.SciException(8288, "Error", "Scanner", "Print failed ([Unavailable])", "Operation cancelled");
                 }
 
                 // Slot 0 stays null when there is no print data.
@@ -975,8 +971,7 @@ namespace QUARORO.Sci.Man
             {
                 if (!this._scannerDetail.CapSignalButton.Available)
                 {
-                    Int32 code = 8304;
-                    throw new QUARORO.Scanner.SciException(code, "Error", "Scanner", "PressSignalButton failed ([Unavailable])", "Operation cancelled");
+                    throw new QUARORO.Scanner.SciException(8304, "Error", "Scanner", "PressSignalButton failed ([Unavailable])", "Operation cancelled");
                 }
 
                 ScannerOperationBegin(StartType.PressSignalButton, null);
@@ -1009,8 +1004,7 @@ namespace QUARORO.Sci.Man
             {
                 if (!this._scannerDetail.CapDisplay.Available)
                 {
-                    Int32 code = 8320;
-                    throw new QUARORO.Scanner.SciException(code, "Error", "Scanner", "Display failed ([Unavailable])", "Operation cancelled");
+                    throw new QUARORO.Scanner.SciException(8320, "Error", "Scanner", "Display failed ([Unavailable])", "Operation cancelled");
                 }
 
 
@@ -1021,8 +1015,7 @@ namespace QUARORO.Sci.Man
                 // We only have text right now.
                 if (!_operationStart.Details.Display.Id.Equals("Text"))
                 {
-                    Int32 code = 8320;
-                    throw new QUARORO.Scanner.SciException(code, "Error", "Scanner", "Display '" + _operationStart.Details.Display.Id + "' failed ([Unavailable])", "Operation cancelled");
+                    throw new QUARORO.Scanner.SciException(8320, "Error", "Scanner", "Display '" + _operationStart.Details.Display.Id + "' failed ([Unavailable])", "Operation cancelled");
                 }
                 details[0] = _operationStart.Details.Display.Clear;
                 details[1] = _operationStart.Details.Display.Row;
@@ -1136,8 +1129,7 @@ namespace QUARORO.Sci.Man
 
             if (!this._scannerDetail.CapEndpoint.Detail.Contains("Hold"))
             {
-                Int32 code = 8224;
-                throw new QUARORO.Scanner.SciException(code, "Error", "Scanner", "ScanDecisionItem failed ([Unavailable])", "Operation cancelled");
+                throw new QUARORO.Scanner.SciException(8224, "Error", "Scanner", "ScanDecisionItem failed ([Unavailable])", "Operation cancelled");
             }
 
             List<string> notifications = new List<string>();
@@ -1333,8 +1325,7 @@ namespace QUARORO.Sci.Man
 
             if (!this._scannerDetail.CapEndpoint.Detail.Contains("Hold"))
             {
-                Int32 code = 8224;
-                throw new QUARORO.Scanner.SciException(code, "Error", "Scanner", "ScanDecisionItem failed ([Unavailable])", "Operation cancelled");
+                throw new QUARORO.Scanner.SciException(8224, "Error", "Scanner", "ScanDecisionItem failed ([Unavailable])", "Operation cancelled");
             }
 
             List<string> notifications = new List<string>();
@@ -1513,8 +1504,7 @@ namespace QUARORO.Sci.Man
             {
                 if (!this._scannerDetail.CapPrinter.Available)
                 {
-                    Int32 code = 8288;
-                    throw new QUARORO.Scanner.SciException(code, "Error", "Scanner", "Print failed ([Unavailable])", "Operation cancelled");
+                    throw new QUARORO.Scanner.SciException(8288, "Error", "Scanner", "Print failed ([Unavailable])", "Operation cancelled");
                 }
 
                 // waitinterval is an arg
@@ -2633,8 +2623,7 @@ namespace QUARORO.Sci.Man
                 {
                     // When StopOnError is off, the error is downgraded to a warning that keeps the
                     // low byte. For example, 0x3012 (MICR rejects) becomes 0x0312.
-                    int number = e.Number;
-                    int code = QUARORO.Scanner.SciExceptionNumber.DataWarning + (number & 0xFF);
+                    int code = QUARORO.Scanner.SciExceptionNumber.DataWarning + (e.Number & 0xFF);
                     exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(code, "Warning", e.Code, e.Description, e.Action));
                     _loggerWorker.LogWarning("GatherMicrData SciException", TRACENAME + "GatherMicrData - [Message: " + e.Message + "] [Action: " + e.Action + "]");
                 }
@@ -2660,14 +2649,12 @@ namespace QUARORO.Sci.Man
 
                 imagedata = (QUARORO.Sci.Xml.ImageData)ScannerGetData(devicedatatype, imagedetail, details);
 
-                Int32 code;
                 string s = devicedatatype.ToString() + " data failed (\'" + surface + "\' [ImageMissing])";
 
                 if (imagedata == null)
                 {
                     notifications.Add("ImageMissing");
-                    code = QUARORO.Scanner.SciExceptionNumber.DataErrorImageMissing;
-                    throw new QUARORO.Scanner.SciException(code, "Error", "Data", s, "Operation cancelled");
+                    throw new QUARORO.Scanner.SciException(QUARORO.Scanner.SciExceptionNumber.DataErrorImageMissing, "Error", "Data", s, "Operation cancelled");
                 }
 
                 // An image with neither Base64 data nor a file name counts as missing. If a
@@ -2685,22 +2672,19 @@ namespace QUARORO.Sci.Man
                         if (imagedata == null)
                         {
                             notifications.Add("ImageMissing");
-                            code = QUARORO.Scanner.SciExceptionNumber.DataErrorImageMissing;
-                            throw new QUARORO.Scanner.SciException(code, "Error", "Data", s, "Operation cancelled");
+                            throw new QUARORO.Scanner.SciException(QUARORO.Scanner.SciExceptionNumber.DataErrorImageMissing, "Error", "Data", s, "Operation cancelled");
                         }
 
                         if ((imagedata.Base64Data.Length == 0) && (imagedata.Filename.Length == 0))
                         {
                             notifications.Add("ImageMissing");
-                            code = QUARORO.Scanner.SciExceptionNumber.DataErrorImageMissing;
-                            throw new QUARORO.Scanner.SciException(code, "Error", "Data", s, "Operation cancelled");
+                            throw new QUARORO.Scanner.SciException(QUARORO.Scanner.SciExceptionNumber.DataErrorImageMissing, "Error", "Data", s, "Operation cancelled");
                         }
                     }
                     else
                     {
                         notifications.Add("ImageMissing");
-                        code = QUARORO.Scanner.SciExceptionNumber.DataErrorImageMissing;
-                        throw new QUARORO.Scanner.SciException(code, "Error", "Data", s, "Operation cancelled");
+                        throw new QUARORO.Scanner.SciException(QUARORO.Scanner.SciExceptionNumber.DataErrorImageMissing, "Error", "Data", s, "Operation cancelled");
                     }
                 }
                 else
@@ -2840,10 +2824,9 @@ namespace QUARORO.Sci.Man
                 }
                 else
                 {
-                    int number = e.Number;
                     // Same downgrade as MICR. For example, 0x3032 (OCR rejects) becomes the
                     // warning 0x0332.
-                    int code = QUARORO.Scanner.SciExceptionNumber.DataWarning + (number & 0xFF);
+                    int code = QUARORO.Scanner.SciExceptionNumber.DataWarning + (e.Number & 0xFF);
 
                     exceptions.Add(QUARORO.Sci.Xml.SolveVik.CreateExceptionData(code, "Warning", e.Code, e.Description, e.Action));
                     _loggerWorker.LogError("GatherOcrZoneData SciException", TRACENAME + "GatherOcrZoneData - [Message: " + e.Message + "] [Action: " + e.Action + "]");
@@ -2925,8 +2908,7 @@ namespace QUARORO.Sci.Man
                 // K2iq.StopOnError says.
                 if (e.Description.Contains("[SpecTemp]"))
                 {
-                    Int32 code = 0x0214;
-                    throw new QUARORO.Scanner.SciException(code, "Warning", "Scanner", "ScanSingleItem failed (" + e.Message + ")", e.Action);
+                    throw new QUARORO.Scanner.SciException(0x0214, "Warning", "Scanner", "ScanSingleItem failed (" + e.Message + ")", e.Action);
                 }
 
                 if (_operationStart.Details.K2iq.StopOnError)
