@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using QUARORO.Sci;
 using Xunit;
@@ -16,9 +17,12 @@ namespace QUARORO.Tests
     public sealed class ServiceFixture : IDisposable
     {
         readonly Process _service;
+        readonly string _eventLogFolder;
 
         public ServiceFixture()
         {
+            // The service inherits this process's event log, kept by Mono as files (see the README).
+            _eventLogFolder = Path.Combine(Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE").Substring("local:".Length), "QuaroroCorp");
             var lockFile = Path.Combine(Path.GetTempPath(), "NorriTra-" + Guid.NewGuid().ToString("N") + ".lock");
             _service = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:" + lockFile + " NorriTra.exe")
             {
@@ -51,6 +55,31 @@ namespace QUARORO.Tests
         public void Signal(string signal)
         {
             Process.Start("kill", "-" + signal + " " + _service.Id).WaitForExit();
+        }
+
+        /// <summary>
+        /// Pauses the service and waits until both devices' command threads log that they are
+        /// suspended, and a second more for mono-service to wait for signals again: it does not
+        /// see a signal that comes while it pauses.
+        /// </summary>
+        public bool Pause()
+        {
+            var since = DateTime.Now;
+            Signal("USR1");
+            var deadline = DateTime.Now.AddSeconds(60);
+            while (DateTime.Now < deadline)
+            {
+                var entries = string.Concat(new DirectoryInfo(_eventLogFolder).GetFiles("*.log")
+                    .Where(file => file.LastWriteTime >= since).Select(file => File.ReadAllText(file.FullName)));
+                if (entries.Contains("CalnoDor_commandThread ExecuteCommandsForever - suspended") &&
+                    entries.Contains("SolteTec_commandThread ExecuteCommandsForever - suspended"))
+                {
+                    Thread.Sleep(1000);
+                    return true;
+                }
+                Thread.Sleep(200);
+            }
+            return false;
         }
 
         public bool WaitForExit()

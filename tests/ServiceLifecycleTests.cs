@@ -22,8 +22,7 @@ namespace QUARORO.Tests
         {
             using (var session = new Session(ScannerType.CalnoDor))
             {
-                _service.Signal("USR1");
-                Thread.Sleep(1000);
+                Assert.True(_service.Pause());
                 Assert.Equal("Success", session.Start(StartType.SwipeMsrCard));
                 Thread.Sleep(2000);
                 Assert.DoesNotContain("SwipeMsrCard", session.Sci.GetResponseXml(session.User, false) + session.Sci.GetResponseXml(session.User, false));
@@ -37,10 +36,7 @@ namespace QUARORO.Tests
             using (var utility = new Utility())
             {
                 Assert.True(utility.PumpUntil(() => utility.Get<TabControl>("tabUtil").Enabled));
-                // The pause waits up to one 2 s poll of the command threads; mono-service does not
-                // see a signal that comes while it pauses.
-                _service.Signal("USR1");
-                Thread.Sleep(3000);
+                Assert.True(_service.Pause());
                 _service.Signal("TERM");
                 Assert.True(_service.WaitForExit());
 
