@@ -17,12 +17,9 @@ namespace QUARORO.Tests
     public sealed class ServiceFixture : IDisposable
     {
         readonly Process _service;
-        readonly string _eventLogFolder;
 
         public ServiceFixture()
         {
-            // The service inherits this process's event log, kept by Mono as files (see the README).
-            _eventLogFolder = Path.Combine(Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE").Substring("local:".Length), "QuaroroCorp");
             var lockFile = Path.Combine(Path.GetTempPath(), "NorriTra-" + Guid.NewGuid().ToString("N") + ".lock");
             _service = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:" + lockFile + " NorriTra.exe")
             {
@@ -64,12 +61,15 @@ namespace QUARORO.Tests
         /// </summary>
         public bool Pause()
         {
+            // The service's event log, kept by Mono as files: the one this process has (see the
+            // README). Read directly, since EventLog reads every entry anew and takes minutes.
+            var folder = Path.Combine(Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE").Substring("local:".Length), "QuaroroCorp");
             var since = DateTime.Now;
             Signal("USR1");
             var deadline = DateTime.Now.AddSeconds(60);
             while (DateTime.Now < deadline)
             {
-                var entries = string.Concat(new DirectoryInfo(_eventLogFolder).GetFiles("*.log")
+                var entries = string.Concat(new DirectoryInfo(folder).GetFiles("*.log")
                     .Where(file => file.LastWriteTime >= since).Select(file => File.ReadAllText(file.FullName)));
                 if (entries.Contains("CalnoDor_commandThread ExecuteCommandsForever - suspended") &&
                     entries.Contains("SolteTec_commandThread ExecuteCommandsForever - suspended"))

@@ -33,9 +33,8 @@ namespace QUARORO.Tests
 
             // Stopped while paused, with the utility open: a step then marked complete is refused
             // with a message.
-            using (var utility = new Utility())
+            using (var utility = UtilityTests.Started())
             {
-                Assert.True(utility.PumpUntil(() => utility.Get<TabControl>("tabUtil").Enabled));
                 Assert.True(_service.Pause());
                 _service.Signal("TERM");
                 Assert.True(_service.WaitForExit());

@@ -15,7 +15,7 @@ namespace QUARORO.Tests
     [Collection("Service")]
     public class UtilityTests
     {
-        static Utility Started()
+        internal static Utility Started()
         {
             var utility = new Utility();
             Assert.True(utility.PumpUntil(() => utility.Get<TabControl>("tabUtil").Enabled));
